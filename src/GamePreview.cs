@@ -52,7 +52,11 @@ namespace CalleRio
         /// </summary>
         public void ClearDiskCache(PuzzleProperties props)
         {
-            File.Delete(CachePath(props));
+            if (File.Exists(CachePath(props)))
+            {
+                File.Delete(CachePath(props));
+            }
+
             MemoryCache.Shared.Delete(props.GameId);
         }
 

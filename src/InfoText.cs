@@ -27,13 +27,13 @@ namespace CalleRio
         /// Anchor must be a world object seen by the camera named "UI Camera"; the bubble's bottom
         /// edge sits 85 units above the anchor's projected point.
         /// </summary>
-        public static InfoTextElement ShowAbove(string label, GameObject anchor, bool withPointer, float lifetime = 0f, float delay = 0f, UnityAction onShow = null, UnityAction onClose = null)
+        public static InfoTextElement ShowAbove(string label, GameObject anchor, bool withPointer = true, float lifetime = 0f, float delay = 0f, UnityAction onShow = null, UnityAction onClose = null)
         {
             Warmup();
             return Show(label, GetUIPosition(anchor), Layout.Above, withPointer, lifetime, delay, onShow, onClose);
         }
 
-        public static InfoTextElement ShowBelow(string label, GameObject anchor, bool withPointer, float lifetime = 0f, float delay = 0f, UnityAction onShow = null, UnityAction onClose = null)
+        public static InfoTextElement ShowBelow(string label, GameObject anchor, bool withPointer = true, float lifetime = 0f, float delay = 0f, UnityAction onShow = null, UnityAction onClose = null)
         {
             Warmup();
             return Show(label, GetUIPosition(anchor), Layout.Below, withPointer, lifetime, delay, onShow, onClose);

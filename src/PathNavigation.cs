@@ -99,13 +99,13 @@ namespace CalleRio
 
         public Vector3 GetCameraPosition()
         {
-            Vector3 positionLow = CameraLowPath.path.GetPoint(PathPosition, CalleRio.Stop);
-            Vector3 positionHigh = CameraHighPath.path.GetPoint(PathPosition, CalleRio.Stop);
+            Vector3 positionLow = CameraLowPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
+            Vector3 positionHigh = CameraHighPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
 
             Vector3 posOffset       = Vector3.Lerp(positionLow, positionHigh, Elevation);
 
-            Vector3 lookAtLow       = LookAtLowPath.path.GetPoint(PathPosition, CalleRio.Stop);
-            Vector3 lookAtHigh      = LookAtHighPath.path.GetPoint(PathPosition, CalleRio.Stop);
+            Vector3 lookAtLow       = LookAtLowPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
+            Vector3 lookAtHigh      = LookAtHighPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
 
             Vector3 lookAtOffset    = Vector3.Lerp(lookAtLow, lookAtHigh, Elevation);
 
@@ -123,8 +123,8 @@ namespace CalleRio
                 return Center.transform.position;
             }
 
-            Vector3 lookAtLow       = LookAtLowPath.path.GetPoint(PathPosition, CalleRio.Stop);
-            Vector3 lookAtHigh      = LookAtHighPath.path.GetPoint(PathPosition, CalleRio.Stop);
+            Vector3 lookAtLow       = LookAtLowPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
+            Vector3 lookAtHigh      = LookAtHighPath.path.GetPoint(PathPosition, EndOfPathInstruction.Stop);
 
             Vector3 lookAtOffset    = Vector3.Lerp(lookAtLow, lookAtHigh, Elevation);
             Vector3 offset          = Vector3.Lerp(Center.transform.position, lookAtOffset, Toolbox.Shared.IslandZoomCurve.Evaluate(Zoom));
