@@ -51,7 +51,9 @@ namespace CalleRio
         {
             foreach (var puzzle in category.Puzzles)
             {
-                Instantiate(GameBoxPrefab, Grid).GetComponent<OverviewGameBox>().SetProperties(puzzle);
+                var box = Instantiate(GameBoxPrefab, Grid);
+                box.name = puzzle.GameId;
+                box.GetComponent<OverviewGameBox>().SetProperties(puzzle);
             }
         }
 

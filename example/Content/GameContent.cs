@@ -63,9 +63,10 @@ namespace Example
 
             var topBar = Ui.Rect(canvasRect, "TopBar", 0f, 1f, 1f, 1f, 0f, 0f, 0f, TopBarHeight, 0.5f, 1f);
             topBar.Image(Colors.Panel);
+            SettingsContent.Theme(topBar.GetComponent<Image>(), Colors.Panel, SettingsContent.NightPanel);
             viewport.TopBar = topBar.gameObject;
             var fsm = root.GetComponent<PlayMakerFSM>();
-            Ui.Button(topBar, "CloseButton", "button_close".Localized(), 0f, 0.5f, 0f, 0.5f, 130f, 0f, 200f, 110f).SendsEvent(fsm, "Close");
+            Ui.Button(topBar, "CloseButton", "button_close", 0f, 0.5f, 0f, 0.5f, 130f, 0f, 200f, 110f).SendsEvent(fsm, "Close");
             var pointerTop = Ui.Rect(topBar, "TutorialPointerTop", 0.5f, 0f, 0.5f, 0f, 0f, 0f, 10f, 10f);
 
             var drawerRect = Ui.Rect(canvasRect, "Drawer", 0f, 0f, 1f, 0f, 0f, 0f, 0f, DrawerHeight, 0.5f, 0f);
@@ -88,14 +89,14 @@ namespace Example
             buttons.Image(Colors.Panel);
             if (!tutorial)
             {
-                Ui.Button(buttons, "SaveButton", "button_save".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, -360f, 0f, 220f, 120f, game, "SaveImageResultLocally");
-                Ui.Button(buttons, "ShareButton", "button_share".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, -120f, 0f, 220f, 120f, game, "ShareImageResult");
-                Ui.Button(buttons, "InstagramButton", "button_instagram".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, 120f, 0f, 220f, 120f, game, "ShareImageResultToInstagram");
-                Ui.Button(buttons, "ResetButton", "button_reset".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, 360f, 0f, 220f, 120f, game, "ResetActivePuzzle");
+                Ui.Button(buttons, "SaveButton", "button_save", 0.5f, 0.5f, 0.5f, 0.5f, -360f, 0f, 220f, 120f, game, "SaveImageResultLocally");
+                Ui.Button(buttons, "ShareButton", "button_share", 0.5f, 0.5f, 0.5f, 0.5f, -120f, 0f, 220f, 120f, game, "ShareImageResult");
+                Ui.Button(buttons, "InstagramButton", "button_instagram", 0.5f, 0.5f, 0.5f, 0.5f, 120f, 0f, 220f, 120f, game, "ShareImageResultToInstagram");
+                Ui.Button(buttons, "ResetButton", "button_reset", 0.5f, 0.5f, 0.5f, 0.5f, 360f, 0f, 220f, 120f, game, "ResetActivePuzzle");
                 var worldContainer = Ui.Rect(result, "WorldButtonContainer", 0.5f, 0f, 0.5f, 0f, 0f, DrawerHeight + 100f, 500f, 120f);
                 worldContainer.gameObject.Particles(1f);
                 worldContainer.localScale = Vector3.zero;
-                Ui.Button(worldContainer, "WorldButton", "button_to_world".Localized(), 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, game, "OpenWorldAt");
+                Ui.Button(worldContainer, "WorldButton", "button_to_world", 0f, 0f, 1f, 1f, 0f, 0f, 0f, 0f, game, "OpenWorldAt");
                 worldContainer.gameObject.SetActive(false);
                 var flash = Ui.Stretch(canvasRect, "CameraFlash");
                 flash.Image(new Color(1f, 1f, 1f, 0f), false);
@@ -116,7 +117,8 @@ namespace Example
                 var tutorialGame = (TutorialGame)game;
                 tutorialGame.PlaceTransform = Finger(canvasRect, "PlaceTransform");
                 tutorialGame.ZoomTransform = Finger(canvasRect, "ZoomTransform");
-                Ui.Button(topBar, "SkipButton", "button_skip".Localized(), 1f, 0.5f, 1f, 0.5f, -130f, 0f, 200f, 110f, game, "AskToSkip");
+                tutorialGame.ZoomTransform.anchoredPosition = new Vector2(540f, -960f);
+                Ui.Button(topBar, "SkipButton", "button_skip", 1f, 0.5f, 1f, 0.5f, -130f, 0f, 200f, 110f, game, "AskToSkip");
             }
 
             var uiAnimator = Ui.Obj("UI", root.transform);

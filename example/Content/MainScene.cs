@@ -83,6 +83,10 @@ namespace Example
             Ui.Obj("WorldSnapShot").AddComponent<WorldSnapShot>().FrameOverlay = new Texture2D(64, 64) { name = "WorldFrame" };
         }
 
+        /// <summary>Shows a popup; the FSM gets Closed when it hides.</summary>
+        static void ShowPopup(PlayMakerFSM fsm, string name) =>
+            UIManager.ShowNotification(name).notificationContainer.OnOutAnimationsStart.AddListener(() => fsm.SendEvent("Closed"));
+
         static FsmTemplate BlockerGraph()
         {
             var graph = Ui.Graph("BlockUI");
@@ -114,21 +118,25 @@ namespace Example
                 .On("OK", "Game").On("NOK", "Warmup");
             g.State("Warmup", f => tb().CacheWarmup(f)).On("OK", "WarmupWait").On("NOK", "BuildOverview");
             g.State("WarmupWait").On("Continue", "BuildOverview");
+            // The list is built a frame after the screen shows, once its layout has started.
             g.State("BuildOverview", f =>
             {
                 ShowOnly(overview.Root);
-                overview.Overview.Rebuild();
-                built = true;
-                tb().InitializeAds();
-                f.SendEvent("Built");
+                f.DelayedCall(0f, () =>
+                {
+                    overview.Overview.Rebuild();
+                    built = true;
+                    tb().InitializeAds();
+                    f.SendEvent("Built");
+                }, true);
             }).On("Built", "Promo");
             g.State("Promo", f =>
             {
                 tb().ShowWelcomeSubscriptionPromo(f);
                 if (f.ActiveStateName == "Promo") f.SendEvent("NoPromo");
             }).On("ShowSubPromoAll", "PromoAll").On("ShowSubPromoTrial", "PromoTrial").On("NoPromo", "AskNotifications");
-            g.State("PromoAll", f => { UIManager.ShowNotification("ShopPopup"); f.SendEvent("Shown"); }).On("Shown", "AskNotifications");
-            g.State("PromoTrial", f => { UIManager.ShowNotification("ShopWelcomePopup"); f.SendEvent("Shown"); }).On("Shown", "AskNotifications");
+            g.State("PromoAll", f => ShowPopup(f, "ShopPopup")).On("Closed", "AskNotifications");
+            g.State("PromoTrial", f => ShowPopup(f, "ShopWelcomePopup")).On("Closed", "AskNotifications");
             g.State("AskNotifications", f => tb().AskForNotificationPermission()).On("Continue", "Overview");
             g.State("Overview", f =>
             {
@@ -136,7 +144,7 @@ namespace Example
                 overview.Overview.ShowTutorialMessage();
             }).On("BackButton", "Quit").On("OpenCreation", "Creation").On("OpenSettings", "Settings").On("OpenShop", "Shop");
             g.State("Quit", f => { tb().ApplicationQuitOrClose(); f.SendEvent("Back"); }).On("Back", "Overview");
-            g.State("Shop", f => { UIManager.ShowNotification("ShopPopup"); f.SendEvent("Shown"); }).On("Shown", "Overview");
+            g.State("Shop", f => ShowPopup(f, "ShopPopup")).On("Closed", "Overview");
 
             // Games: opened from a box, the creation screen or a world.
             g.Global("GameOpen", "LoadGame");
@@ -178,11 +186,7 @@ namespace Example
 
             // App-wide events.
             g.Global("UpdateRequired", "Update");
-            g.State("Update", f =>
-            {
-                UIManager.ShowNotification("UpdatePopup");
-                f.SendEvent("Shown");
-            }).On("Shown", "Overview");
+            g.State("Update", f => ShowPopup(f, "UpdatePopup")).On("Closed", "Overview");
             g.Global("RebuildOverview", "Rebuild");
             g.Global("SubscriptionActivated", "Rebuild");
             g.State("Rebuild", f =>

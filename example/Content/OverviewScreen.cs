@@ -24,6 +24,7 @@ namespace Example
             var screen = new OverviewScreen();
             var root = Ui.Stretch(canvas, "OverviewScreen");
             root.Image(Colors.Background, false);
+            SettingsContent.Theme(root.GetComponent<Image>(), Colors.Background, Colors.NightBackground);
             screen.Root = root.gameObject;
             var layout = root.gameObject.AddComponent<ScreenLayout>();
             layout.HeaderHeight = HeaderHeight;
@@ -54,24 +55,25 @@ namespace Example
             overview.UnlockHandler = unlockHandler;
             screen.Overview = overview;
 
-            var header = Ui.Rect(root, "Header", 0f, 1f, 1f, 1f, 0f, 0f, 0f, HeaderHeight, 0.5f, 1f);
+            var header = Ui.Rect(root, "Header", 0f, 1f, 1f, 1f, 0f, 0f, 0f, 0f, 0.5f, 1f);
             layout.Header = header;
             overview.Header = header;
             var headerContent = Ui.Stretch(header, "HeaderContent");
             headerContent.Image(Colors.Panel, false);
-            Ui.Rect(headerContent, "Title", 0f, 0f, 0.6f, 1f, 30f, 0f, 0f, 0f).Text("app_name".Localized(), Colors.Text, 48f);
+            Ui.Rect(headerContent, "Title", 0f, 0f, 0.6f, 1f, 30f, 0f, 0f, 0f).Text("app_name", Colors.Text, 48f);
             var wallet = Ui.Rect(headerContent, "WalletGems", 1f, 0.5f, 1f, 0.5f, -40f, 0f, 260f, 100f, 1f, 0.5f);
             Ui.Stretch(wallet, "Background").Image(Colors.Button);
             var gems = Ui.Label(wallet, "Label", "0", Colors.ButtonText, 44f);
             wallet.gameObject.Fsm("Wallet", WalletGraph(gems));
 
-            var footer = Ui.Rect(root, "Footer", 0f, 0f, 1f, 0f, 0f, 0f, 0f, FooterHeight, 0.5f, 0f);
+            var footer = Ui.Rect(root, "Footer", 0f, 0f, 1f, 0f, 0f, 0f, 0f, 0f, 0.5f, 0f);
             layout.Footer = footer;
             var footerContent = Ui.Stretch(footer, "FooterContent");
             footerContent.Image(Colors.Panel);
-            screen.CreationButton = Ui.Button(footerContent, "CreationButton", "button_creation".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, -340f, 0f, 300f, 110f);
-            screen.ShopButton = Ui.Button(footerContent, "ShopButton", "popup_shop_title".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 300f, 110f);
-            screen.SettingsButton = Ui.Button(footerContent, "SettingsButton", "button_settings".Localized(), 0.5f, 0.5f, 0.5f, 0.5f, 340f, 0f, 300f, 110f);
+            SettingsContent.Theme(footerContent.GetComponent<Image>(), Colors.Panel, SettingsContent.NightPanel);
+            screen.CreationButton = Ui.Button(footerContent, "CreationButton", "button_creation", 0.5f, 0.5f, 0.5f, 0.5f, -340f, 0f, 300f, 110f);
+            screen.ShopButton = Ui.Button(footerContent, "ShopButton", "popup_shop_title", 0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 300f, 110f);
+            screen.SettingsButton = Ui.Button(footerContent, "SettingsButton", "button_settings", 0.5f, 0.5f, 0.5f, 0.5f, 340f, 0f, 300f, 110f);
             overview.TutorialCreationButton = screen.CreationButton.gameObject;
             return screen;
         }
@@ -97,7 +99,7 @@ namespace Example
             var rt = Ui.Stretch(canvas, "UnlockOverlay");
             var overlay = rt.gameObject.AddComponent<UnlockOverlay>();
             overlay.Background = Ui.Stretch(rt, "Background").Image(new Color(1f, 1f, 1f, 0f));
-            overlay.Label = Ui.Rect(rt, "Label", 0f, 0.8f, 1f, 0.8f, 0f, 0f, 0f, 120f).Text("line_pack_unlocked".Localized(), Colors.Text, 56f);
+            overlay.Label = Ui.Rect(rt, "Label", 0f, 0.8f, 1f, 0.8f, 0f, 0f, 0f, 120f).Text("line_pack_unlocked", Colors.Text, 56f);
             var controller = Ui.Controller("UnlockOverlay");
             controller.State("UnlockPackFeedbackShow", 2.9f);
             rt.gameObject.Animator(controller);
@@ -132,6 +134,7 @@ namespace Example
             section.Banner = bannerRect;
             section.Icon = Ui.Rect(bannerRect, "Icon", 0f, 0.5f, 0f, 0.5f, 40f, 0f, 80f, 80f, 0f, 0.5f).Image(Color.white, false);
             banner.TitleLabel = Ui.Rect(bannerRect, "Title", 0f, 0f, 1f, 1f, 140f, 0f, -140f, 0f, 0f, 0.5f).Text("", Colors.Text, 40f).gameObject;
+            SettingsContent.Theme(banner.TitleLabel.GetComponent<TMP_Text>(), Colors.Text, Colors.NightText);
             banner.PromoContainer = Ui.Rect(content, "PromoContainer", 0f, 0f, 1f, 1f, 0f, -60f, 0f, -120f);
 
             var scrollerRect = Ui.Rect(content, "Scroller", 0f, 0f, 1f, 1f, 0f, -60f, 0f, -120f);
@@ -170,11 +173,11 @@ namespace Example
             var rt = Ui.Rect(null, "GameBox", 0f, 1f, 0f, 1f, 0f, 0f, 300f, 300f);
             rt.gameObject.tag = "GameBox";
             var box = rt.gameObject.AddComponent<OverviewGameBox>();
+            var button = rt.gameObject.AddComponent<Button>();
+            button.targetGraphic = rt.Image(new Color(1f, 1f, 1f, 0f));
             var content = Ui.Stretch(rt, "Content");
             box.Content = content.gameObject;
-            var background = content.Image(Colors.Panel);
-            var button = content.gameObject.AddComponent<Button>();
-            button.targetGraphic = background;
+            content.Image(Colors.Panel);
             var preview = Ui.Rect(content, "Preview", 0f, 0f, 1f, 1f, 0f, 0f, -20f, -20f);
             var image = preview.gameObject.AddComponent<RawImage>();
             image.raycastTarget = false;
@@ -185,8 +188,8 @@ namespace Example
             box.IconCraft = Ui.Stretch(craft, "IconCraft").Image(Colors.Button, false).gameObject;
             var icons = Ui.Rect(content, "Icons", 0f, 0f, 1f, 0f, 0f, 10f, -20f, 80f, 0.5f, 0f);
             icons.Image(Colors.Dim, false);
-            box.IconUrl = Ui.Label(icons, "IconUrl", "button_follow".Localized(), Colors.ButtonText, 30f).gameObject;
-            box.IconPremium = Ui.Label(icons, "IconPremium", "line_premium".Localized(), Colors.ButtonText, 30f).gameObject;
+            box.IconUrl = Ui.Label(icons, "IconUrl", "button_follow", Colors.ButtonText, 30f).gameObject;
+            box.IconPremium = Ui.Label(icons, "IconPremium", "line_premium", Colors.ButtonText, 30f).gameObject;
             box.IconVideo = Ui.Stretch(icons, "IconVideo").gameObject;
             box.IconVideoLabel = Ui.Label(box.IconVideo.transform, "Count", "0/0", Colors.ButtonText, 30f);
             box.IconUrl.SetActive(false);

@@ -67,8 +67,8 @@ namespace Example
             return new Parts { Root = root.gameObject, Panel = panel, Fsm = fsm };
         }
 
-        static TextMeshProUGUI Text(RectTransform panel, string name, float y, float h, float size = 40f) =>
-            Ui.Rect(panel, name, 0f, 1f, 1f, 1f, 0f, y, -80f, h, 0.5f, 1f).Text("", Colors.Text, size);
+        static TextMeshProUGUI Text(RectTransform panel, string name, float y, float h, float size = 40f, string key = "") =>
+            Ui.Rect(panel, name, 0f, 1f, 1f, 1f, 0f, y, -80f, h, 0.5f, 1f).Text(key, Colors.Text, size);
 
         static UIButton CloseButton(Parts p)
         {
@@ -163,7 +163,7 @@ namespace Example
             shop.infoLabel = Text(p.Panel, "Info", -850f, 150f, 28f).gameObject;
             BuyButton(p, "MonthlyButton", PurchaseManager.ProductId.polyisland_sub_m_1, -210f, 330f);
             BuyButton(p, "YearlyButton", PurchaseManager.ProductId.polyisland_sub_y_1, 210f, 330f);
-            Ui.UIButton(p.Panel, "RestoreButton", "button_restore_purchases".Localized(), 0.5f, 0f, 0.5f, 0f, 0f, 130f, 500f, 110f).SendsEvent(p.Fsm, "Restore");
+            Ui.UIButton(p.Panel, "RestoreButton", "button_restore_purchases", 0.5f, 0f, 0.5f, 0f, 0f, 130f, 500f, 110f).SendsEvent(p.Fsm, "Restore");
             CloseButton(p);
             Purchases(p);
             return p.Root;
@@ -197,12 +197,12 @@ namespace Example
             var p = Frame("UnlockPuzzlePopup", 1100f);
             p.Fsm.fsmTemplate.states["Shown"].On("OpenShop", "Shop");
             var popup = p.Root.AddComponent<UnlockPuzzlePopup>();
-            Text(p.Panel, "Title", -60f, 100f, 48f).text = "popup_unlock_puzzle_title".Localized();
+            Text(p.Panel, "Title", -60f, 100f, 48f, "popup_unlock_puzzle_title");
             var preview = Ui.Rect(p.Panel, "Preview", 0.5f, 1f, 0.5f, 1f, 0f, -200f, 500f, 500f, 0.5f, 1f);
             preview.gameObject.AddComponent<RawImage>().enabled = false;
             popup.PreviewBox = preview.gameObject;
-            Text(p.Panel, "Body", -730f, 120f).text = "popup_unlock_puzzle_body".Localized();
-            Ui.UIButton(p.Panel, "ShopButton", "popup_shop_title".Localized(), 0.5f, 0f, 0.5f, 0f, 0f, 110f, 500f, 120f).SendsEvent(p.Fsm, "OpenShop");
+            Text(p.Panel, "Body", -730f, 120f, 40f, "popup_unlock_puzzle_body");
+            Ui.UIButton(p.Panel, "ShopButton", "popup_shop_title", 0.5f, 0f, 0.5f, 0f, 0f, 110f, 500f, 120f).SendsEvent(p.Fsm, "OpenShop");
             p.Fsm.fsmTemplate.State("Shop", f =>
             {
                 f.GetComponent<UINotification>().HideNotification();
@@ -215,7 +215,7 @@ namespace Example
         static GameObject AdLoading()
         {
             var p = Frame("AdLoadingPopup", 400f);
-            Text(p.Panel, "Body", -80f, 200f).text = "popup_ad_loading".Localized();
+            Text(p.Panel, "Body", -80f, 200f, 40f, "popup_ad_loading");
             CloseButton(p);
             return p.Root;
         }

@@ -23,7 +23,7 @@ namespace Example
             controller.On("hidden=true", "Hidden");
             controller.On("hidden=false", "Shown");
             rt.gameObject.Animator(controller);
-            Ui.Rect(rt, "Text", 0f, 1f, 1f, 1f, 0f, -30f, -60f, 100f, 0.5f, 1f).Text(textKey.Localized(), Colors.Text, 36f);
+            Ui.Rect(rt, "Text", 0f, 1f, 1f, 1f, 0f, -30f, -60f, 100f, 0.5f, 1f).Text(textKey, Colors.Text, 36f);
             promo.TutorialInfoPoint = Ui.Rect(rt, "TutorialInfoPoint", 0.5f, 1f, 0.5f, 1f, 0f, 0f, 10f, 10f).gameObject;
             promo.GemLabel = Ui.Rect(rt, "GemLabel", 0f, 0f, 0f, 0f, 0f, 0f, 10f, 10f).Text("", Colors.Text, 30f);
             promo.PriceLabel = Ui.Rect(rt, "PriceLabel", 0f, 0f, 0f, 0f, 0f, 0f, 10f, 10f).Text("", Colors.Text, 30f);
@@ -46,9 +46,9 @@ namespace Example
             g.State("Unlock", f => f.GetComponent<PromoBase>().Unlock());
             g.State("NotEnough", f =>
             {
-                AlertPopup.ShowAlert("popup_not_enough_gems_title".Localized(),
+                AlertPopup.ShowAlert("popup_not_enough_gems_title",
                     "popup_not_enough_gems_body".Localized(Settings.UnlockCost.ToString(), Toolbox.Shared.User.Gems.ToString()),
-                    new[] { "button_okay".Localized() });
+                    new[] { "button_okay" });
                 f.SendEvent("Done");
             }).On("Done", "Idle");
             // A pack buys the promo's own product; the subscription promo's buttons set theirs.
@@ -89,7 +89,7 @@ namespace Example
         {
             var (rt, _, _) = Frame("SubscriptionCategoryPromo", "promo_subscription_category_body");
             var fsm = rt.gameObject.Fsm("SubscriptionCategoryPromo", Graph("SubscriptionCategoryPromo"));
-            Ui.UIButton(rt, "ShopButton", "popup_shop_title".Localized(), 0.5f, 0f, 0.5f, 0f, 0f, 110f, 500f, 120f).SendsEvent(fsm, "OpenShop");
+            Ui.UIButton(rt, "ShopButton", "popup_shop_title", 0.5f, 0f, 0.5f, 0f, 0f, 110f, 500f, 120f).SendsEvent(fsm, "OpenShop");
             return rt.gameObject;
         }
 
@@ -103,7 +103,7 @@ namespace Example
             var purchasable = subscribe.gameObject.AddComponent<PurchasableProduct>();
             purchasable.productId = PurchaseManager.ProductId.polyisland_sub_m_1;
             purchasable.fsm = fsm;
-            Ui.UIButton(rt, "ShopButton", "popup_shop_title".Localized(), 0.5f, 0f, 0.5f, 0f, 220f, 110f, 400f, 120f).SendsEvent(fsm, "OpenShop");
+            Ui.UIButton(rt, "ShopButton", "popup_shop_title", 0.5f, 0f, 0.5f, 0f, 220f, 110f, 400f, 120f).SendsEvent(fsm, "OpenShop");
             return rt.gameObject;
         }
     }

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using CalleRio;
 
 namespace Example
 {
@@ -48,10 +49,18 @@ namespace Example
             return image;
         }
 
+        /// <summary>A text; a string key (lower case with underscores) gets a Loca component, which
+        /// puts the key's text in when the object starts.</summary>
         public static TextMeshProUGUI Text(this RectTransform rt, string text, Color color, float fontSize = 36f)
         {
             var label = rt.gameObject.AddComponent<TextMeshProUGUI>();
             label.text = text;
+            if (System.Text.RegularExpressions.Regex.IsMatch(text ?? "", "^[a-z0-9]+_[a-z0-9_|,]+$"))
+            {
+                var loca = rt.gameObject.AddComponent<Loca>();
+                loca.keys = new[] { text };
+                loca.textObjects = new[] { rt.gameObject };
+            }
             label.color = color;
             label.fontSize = fontSize;
             label.raycastTarget = false;

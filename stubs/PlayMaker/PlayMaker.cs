@@ -40,7 +40,7 @@ public class PlayMakerFSM : MonoBehaviour
         if (theState != null && fsmTemplate.states.TryGetValue(theState, out var state)) state.transitions.TryGetValue(eventName, out target);
         if (target == null) fsmTemplate.globalTransitions.TryGetValue(eventName, out target);
         if (target == null) return;
-        Engine.Report("fsm", FsmName + ": " + eventName + " -> " + target);
+        if (target != theState) Engine.Report("fsm", FsmName + ": " + eventName + " -> " + target);
         theState = target;
         fsmTemplate.states[target].onEnter?.Invoke(this);
     }
