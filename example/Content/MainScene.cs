@@ -1,5 +1,6 @@
 using CalleRio;
 using DoozyUI;
+using Ez.DataManager.Prefs;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -142,6 +143,7 @@ namespace Example
             {
                 ShowOnly(overview.Root);
                 overview.Overview.ShowTutorialMessage();
+                tb().AskForUserReviewAfterSomeTime();
             }).On("BackButton", "Quit").On("OpenCreation", "Creation").On("OpenSettings", "Settings").On("OpenShop", "Shop");
             g.State("Quit", f => { tb().ApplicationQuitOrClose(); f.SendEvent("Back"); }).On("Back", "Overview");
             g.State("Shop", f => ShowPopup(f, "ShopPopup")).On("Closed", "Overview");
@@ -172,7 +174,12 @@ namespace Example
             }).On("WorldExit", "CloseWorld").On("BackButton", "CloseWorld");
 
             // Creation screen and worlds.
-            g.State("Creation", f => ShowOnly(creation.Root))
+            // Seeing the islands counts for the review question (AskForUserReviewAfterSomeTime).
+            g.State("Creation", f =>
+            {
+                ShowOnly(creation.Root);
+                EzPrefs.Save(true, "TutorialScrollWorlds");
+            })
                 .On("CreationBack", "Overview").On("BackButton", "Overview").On("WorldOpened", "World");
             g.State("World", f => ShowOnly(null)).On("WorldExit", "CloseWorld").On("BackButton", "CloseWorld");
             g.State("CloseWorld", f =>
@@ -186,7 +193,8 @@ namespace Example
 
             // App-wide events.
             g.Global("UpdateRequired", "Update");
-            g.State("Update", f => ShowPopup(f, "UpdatePopup")).On("Closed", "Overview");
+            // The update popup comes over any screen, which stays as it was.
+            g.State("Update", f => UIManager.ShowNotification("UpdatePopup").notificationContainer.OnOutAnimationsStart.AddListener(f.GotoPreviousState));
             g.Global("RebuildOverview", "Rebuild");
             g.Global("SubscriptionActivated", "Rebuild");
             g.State("Rebuild", f =>

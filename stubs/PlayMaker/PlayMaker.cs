@@ -15,6 +15,7 @@ public class PlayMakerFSM : MonoBehaviour
     public FsmTemplate fsmTemplate;
     [NonSerialized] FsmVariables theVariables = new FsmVariables();
     [NonSerialized] string theState;
+    [NonSerialized] string thePreviousState;
 
     public FsmVariables FsmVariables => theVariables;
     public string ActiveStateName => theState;
@@ -41,8 +42,16 @@ public class PlayMakerFSM : MonoBehaviour
         if (target == null) fsmTemplate.globalTransitions.TryGetValue(eventName, out target);
         if (target == null) return;
         if (target != theState) Engine.Report("fsm", FsmName + ": " + eventName + " -> " + target);
+        thePreviousState = theState;
         theState = target;
         fsmTemplate.states[target].onEnter?.Invoke(this);
+    }
+
+    /// <summary>Returns to the state the last transition left, without running its entry again
+    /// (PlayMaker's "go to previous state").</summary>
+    public void GotoPreviousState()
+    {
+        if (thePreviousState != null) theState = thePreviousState;
     }
 
     /// <summary>Sends the event to every live FSM.</summary>
