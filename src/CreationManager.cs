@@ -32,7 +32,9 @@ namespace CalleRio
             OverviewList.Clear();
             foreach (var world in Toolbox.Shared.PuzzleConfig.Worlds)
             {
-                Instantiate(OverviewItemPrefab, OverviewList).GetComponent<CreationOverviewItem>().Set(world);
+                var item = Instantiate(OverviewItemPrefab, OverviewList);
+                item.name = "World" + (world.Id + 1);
+                item.GetComponent<CreationOverviewItem>().Set(world);
             }
         }
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using CalleRio;
 using Example;
 using UnityEngine;
+using Ez.DataManager.Prefs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -67,6 +68,48 @@ namespace Tests
             int start = Lines.Count;
             Host.Execute("screen");
             return Lines.Skip(start).ToList();
+        }
+
+        /// <summary>Drags the first drawer piece, as a player would, from its centre to where it
+        /// drops: its place on the outline, 100 canvas units (pixels here) below because a dragged
+        /// piece rides above the finger.</summary>
+        public void DropFirstPiece()
+        {
+            var game = UnityEngine.Object.FindObjectOfType<BaseGame>();
+            var data = UnityEngine.Object.FindObjectOfType<PuzzleData>();
+            Triangle piece = null;
+            for (int i = 0; piece == null || !piece.gameObject.activeSelf; i++) piece = game.Drawer.GetTriangle(i);
+            var start = ScreenPrinter.ScreenCenter((RectTransform)piece.transform);
+            var place = (Vector2)game.Camera.WorldToScreenPoint(data.transform.TransformPoint(piece.TargetMesh.bounds.center));
+            Host.Drag(start, place - new Vector2(0f, 100f), 20);
+            Host.Frames(20);
+        }
+
+        /// <summary>Drops pieces until the open puzzle is complete.</summary>
+        public void CompletePuzzle()
+        {
+            var data = UnityEngine.Object.FindObjectOfType<PuzzleData>();
+            for (int guard = 0; !data.IsCompleted && guard < 200; guard++) DropFirstPiece();
+            Assert.True(data.IsCompleted);
+        }
+
+        /// <summary>Saves a puzzle's progress as complete, through the game's own ProgressData.</summary>
+        public static void SaveCompleted(PuzzleProperties puzzle)
+        {
+            var mesh = MeshData.Load(puzzle).Mesh;
+            var progress = new ProgressData(puzzle.GameId, mesh);
+            for (int i = 0; i < mesh.triangles.Length / 3; i++) progress.Add(i);
+            progress.Save();
+        }
+
+        /// <summary>Answers the popups of a start (welcome promo, notification question) and the
+        /// tutorial's skip question, so the overview is free.</summary>
+        public TestHost ToOverview()
+        {
+            EzPrefs.Save(true, "AppTutorialCompleted");
+            EzPrefs.Save(true, "PreviewCacheWarmedUp");
+            EzPrefs.Save(1, "SubPromoAmount");
+            return this;
         }
 
         public void Dispose()

@@ -21,7 +21,7 @@ namespace Example
             top.Image(Colors.Panel);
             Ui.Rect(top, "Title", 0f, 0f, 1f, 1f).Text("button_creation", Colors.Text, 48f);
             var screen = new CreationScreen { Root = root.gameObject };
-            screen.BackButton = Ui.Button(top, "BackButton", "button_back", 0f, 0.5f, 0f, 0.5f, 30f, 0f, 200f, 100f);
+            screen.BackButton = Ui.Button(top, "BackButton", "button_back", 0f, 0.5f, 0f, 0.5f, 130f, 0f, 200f, 100f);
             var list = Ui.Rect(root, "List", 0f, 1f, 1f, 1f, 0f, -200f, 0f, 0f, 0.5f, 1f);
             var stack = list.gameObject.AddComponent<VerticalLayoutGroup>();
             stack.childControlWidth = true;
