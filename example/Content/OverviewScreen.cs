@@ -135,7 +135,6 @@ namespace Example
             section.Icon = Ui.Rect(bannerRect, "Icon", 0f, 0.5f, 0f, 0.5f, 40f, 0f, 80f, 80f, 0f, 0.5f).Image(Color.white, false);
             banner.TitleLabel = Ui.Rect(bannerRect, "Title", 0f, 0f, 1f, 1f, 140f, 0f, -140f, 0f, 0f, 0.5f).Text("", Colors.Text, 40f).gameObject;
             SettingsContent.Theme(banner.TitleLabel.GetComponent<TMP_Text>(), Colors.Text, Colors.NightText);
-            banner.PromoContainer = Ui.Rect(content, "PromoContainer", 0f, 0f, 1f, 1f, 0f, -60f, 0f, -120f);
 
             var scrollerRect = Ui.Rect(content, "Scroller", 0f, 0f, 1f, 1f, 0f, -60f, 0f, -120f);
             scrollerRect.Image(new Color(1f, 1f, 1f, 0f));
@@ -157,6 +156,8 @@ namespace Example
             scroller.GameBoxPrefab = box;
             scroller.Grid = grid;
             section.Scroller = scroller;
+            // The promo lies over the row, so it takes the touches.
+            banner.PromoContainer = Ui.Rect(content, "PromoContainer", 0f, 0f, 1f, 1f, 0f, -60f, 0f, -120f);
 
             section.UnlockEffect = Ui.Obj("UnlockEffect", rt).Particles(1.5f);
             var graph = Ui.Graph("GameSection");
