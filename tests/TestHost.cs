@@ -27,6 +27,7 @@ namespace Tests
         public TestHost(string dataDir = null)
         {
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Engine.DataDir = DataDir;
             Engine.Output = Lines.Add;
             Engine.ThrowExceptions = true;
             Debug.LogEnabled = false;
@@ -102,13 +103,14 @@ namespace Tests
             progress.Save();
         }
 
-        /// <summary>Answers the popups of a start (welcome promo, notification question) and the
-        /// tutorial's skip question, so the overview is free.</summary>
+        /// <summary>Before Boot: a user past the tutorial and the notification question, with the
+        /// preview cache warmed up (the welcome promo may still show on a start).</summary>
         public TestHost ToOverview()
         {
             EzPrefs.Save(true, "AppTutorialCompleted");
             EzPrefs.Save(true, "PreviewCacheWarmedUp");
             EzPrefs.Save(1, "SubPromoAmount");
+            PlayerPrefs.SetInt("AndroidNotificationPermission", 1);
             return this;
         }
 

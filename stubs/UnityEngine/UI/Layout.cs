@@ -52,7 +52,8 @@ namespace UnityEngine.UI
         Vector2 LocalPoint(PointerEventData eventData) =>
             UIGeometry.ScreenToLocal(ViewRect, eventData.position, eventData.pressEventCamera);
 
-        /// <summary>Moves the content back so that it covers the viewport where it can.</summary>
+        /// <summary>Moves the content back so that it covers the viewport where it can; a smaller
+        /// content stays at its pivot's side.</summary>
         void Clamp()
         {
             var view = ViewRect.rect;
@@ -65,7 +66,7 @@ namespace UnityEngine.UI
             for (int axis = 0; axis < 2; axis++)
             {
                 float size = max[axis] - min[axis], viewSize = view.size[axis];
-                if (size <= viewSize) offset[axis] = view.max[axis] - max[axis];
+                if (size <= viewSize) offset[axis] = view.min[axis] - min[axis] + (viewSize - size) * content.pivot[axis];
                 else if (min[axis] > view.min[axis]) offset[axis] = view.min[axis] - min[axis];
                 else if (max[axis] < view.max[axis]) offset[axis] = view.max[axis] - max[axis];
             }
