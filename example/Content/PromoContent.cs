@@ -46,9 +46,9 @@ namespace Example
             g.State("Unlock", f => f.GetComponent<PromoBase>().Unlock());
             g.State("NotEnough", f =>
             {
-                AlertPopup.ShowAlert("popup_not_enough_gems_title",
+                AlertPopup.ShowAlert("popup_not_enough_gems_title".Localized(),
                     "popup_not_enough_gems_body".Localized(Settings.UnlockCost.ToString(), Toolbox.Shared.User.Gems.ToString()),
-                    new[] { "button_okay" });
+                    new[] { "button_okay".Localized() });
                 f.SendEvent("Done");
             }).On("Done", "Idle");
             // A pack buys the promo's own product; the subscription promo's buttons set theirs.
