@@ -127,8 +127,12 @@ namespace UnityEngine
         /// same process (tests).</summary>
         public static void Reset()
         {
+            // The old app's teardown reports its errors, as Unity logs them, but does not throw.
+            var throwExceptions = ThrowExceptions;
+            ThrowExceptions = false;
             foreach (var scene in SceneData.s_All.ToArray())
                 foreach (var root in scene.roots.ToArray()) Object.DestroyNow(root);
+            ThrowExceptions = throwExceptions;
             SceneData.ResetAll();
             s_Behaviours.Clear(); theStartQueue.Clear(); theDestroyQueue.Clear();
             Coroutines.Clear();
