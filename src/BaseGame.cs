@@ -150,11 +150,11 @@ namespace CalleRio
 				{
 					titleKey = "puzzle_progress_3"; feedbackKey = "feedback_progress_3";
 				}
-				else if (this.theData.TotalPieces >= 40 && this.thePreviousPercentageCompleted <= 70.0f && this.theData.PercentageCompleted >= 70.0f)
+				else if (this.theData.TotalPieces >= 40 && this.thePreviousPercentageCompleted < 70.0f && this.theData.PercentageCompleted >= 70.0f)
 				{
 					titleKey = "puzzle_progress_4"; feedbackKey = "feedback_progress_4";
 				}
-				else if (this.theData.TotalPieces >= 40 && this.thePreviousPercentageCompleted <= 90.0f && this.theData.PercentageCompleted >= 90.0f)
+				else if (this.theData.TotalPieces >= 40 && this.thePreviousPercentageCompleted < 90.0f && this.theData.PercentageCompleted >= 90.0f)
 				{
 					titleKey = "puzzle_progress_5"; feedbackKey = "feedback_progress_5";
 				}

@@ -90,7 +90,7 @@ namespace CalleRio
 
             // The strategy decides when a piece snaps. Drag snaps while moving, DragImproved needs
             // a short hold or a near release, and any other setting falls back to Drop, which
-            // places on release.
+            // places on release over its place.
             switch (PlaySettings.SnapStyle) {
                 case PlaySettings.TriangleSnapStyle.Drag:
                     theStrategy = new TriangleDragStrategy(this);

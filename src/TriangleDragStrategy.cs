@@ -131,7 +131,7 @@ namespace CalleRio {
         }
         
         public void Release() {
-            if (!theTriangle.IsDropped) {
+            if (!theTriangle.IsDropped && CanDropTriangle()) {
                 theTriangle.Drop();
             }
         }

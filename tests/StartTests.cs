@@ -19,8 +19,7 @@ namespace Tests
                 Assert.Equal(1, EzPrefs.Load(0, "AppBootAmount"));
                 var id = Settings.AppInstanceId;
 
-                // A second start on the same data: the tutorial was not finished, so it opens again.
-                EzPrefs.Save(true, "AppTutorialCompleted");
+                // A second start on the same data goes to the overview, though the tutorial was left.
                 app.Restart(120);
                 Assert.Equal(2, EzPrefs.Load(0, "AppBootAmount"));
                 Assert.Equal(id, Settings.AppInstanceId);

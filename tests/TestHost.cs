@@ -71,27 +71,41 @@ namespace Tests
             return Lines.Skip(start).ToList();
         }
 
-        /// <summary>Drags the first drawer piece, as a player would, from its centre to where it
-        /// drops: its place on the outline, 100 canvas units (pixels here) below because a dragged
-        /// piece rides above the finger.</summary>
-        public void DropFirstPiece()
+        public static BaseGame CurrentGame => UnityEngine.Object.FindObjectOfType<BaseGame>();
+        public static PuzzleData Data => CurrentGame.GetComponentInChildren<PuzzleData>();
+        public static Triangle[] Pieces => CurrentGame.Drawer.GetComponentsInChildren<Triangle>().Where(t => t.gameObject.activeSelf).ToArray();
+        public static Triangle First() => Pieces[0];
+
+        public static Vector2 Place(Triangle piece) =>
+            CurrentGame.Camera.WorldToScreenPoint(Data.transform.TransformPoint(piece.TargetMesh.bounds.center));
+
+        public static void Feed(TestHost app, Vector2 p, Vector2 d, TouchPhase phase)
         {
-            var game = UnityEngine.Object.FindObjectOfType<BaseGame>();
-            var data = UnityEngine.Object.FindObjectOfType<PuzzleData>();
-            Triangle piece = null;
-            for (int i = 0; piece == null || !piece.gameObject.activeSelf; i++) piece = game.Drawer.GetTriangle(i);
-            var start = ScreenPrinter.ScreenCenter((RectTransform)piece.transform);
-            var place = (Vector2)game.Camera.WorldToScreenPoint(data.transform.TransformPoint(piece.TargetMesh.bounds.center));
-            Host.Drag(start, place - new Vector2(0f, 100f), 20);
-            Host.Frames(20);
+            Input.FeedTouches(new Touch { position = p, deltaPosition = d, phase = phase, tapCount = 1 });
+            app.Host.Frames(1);
+        }
+
+        /// <summary>Drags a piece to `off` from its place, following it, holds; true if it dropped before the lift.</summary>
+        public static bool Drag(TestHost app, Triangle piece, Vector2 off, int hold = 30, bool lift = true)
+        {
+            var p = ScreenPrinter.ScreenCenter((RectTransform)piece.transform);
+            Feed(app, p, Vector2.zero, TouchPhase.Began);
+            for (int i = 0; i < 60 + hold; i++)
+            {
+                var n = Vector2.MoveTowards(p, Place(piece) + off - new Vector2(0f, 100f), 40f);
+                Feed(app, n, n - p, n == p ? TouchPhase.Stationary : TouchPhase.Moved);
+                p = n;
+            }
+            bool held = piece.IsDropped;
+            if (lift) { Feed(app, p, Vector2.zero, TouchPhase.Ended); app.Host.Frames(20); }
+            return held;
         }
 
         /// <summary>Drops pieces until the open puzzle is complete.</summary>
         public void CompletePuzzle()
         {
-            var data = UnityEngine.Object.FindObjectOfType<PuzzleData>();
-            for (int guard = 0; !data.IsCompleted && guard < 200; guard++) DropFirstPiece();
-            Assert.True(data.IsCompleted);
+            for (int guard = 0; !Data.IsCompleted && guard < 200; guard++) Drag(this, First(), Vector2.zero);
+            Assert.True(Data.IsCompleted);
         }
 
         /// <summary>Saves a puzzle's progress as complete, through the game's own ProgressData.</summary>
@@ -107,6 +121,7 @@ namespace Tests
         /// preview cache warmed up (the welcome promo may still show on a start).</summary>
         public TestHost ToOverview()
         {
+            EzPrefs.Save(1, "AppBootAmount");
             EzPrefs.Save(true, "AppTutorialCompleted");
             EzPrefs.Save(true, "PreviewCacheWarmedUp");
             EzPrefs.Save(1, "SubPromoAmount");

@@ -113,7 +113,8 @@ namespace Example
                 settings.Show(screen == settings.Root);
             }
 
-            g.State("Start", f => f.SendEvent(tb().User.HasPlayedTutorial ? "Overview" : "Tutorial"))
+            // Only the first start of a new data folder plays the tutorial.
+            g.State("Start", f => f.SendEvent(Settings.BootAmount == 1 ? "Tutorial" : "Overview"))
                 .On("Tutorial", "LoadTutorial").On("Overview", "Warmup");
             g.State("LoadTutorial", f => { ShowOnly(null); tb().GameManager.LoadTutorial(f); })
                 .On("OK", "Game").On("NOK", "Warmup");
@@ -142,6 +143,8 @@ namespace Example
             g.State("Overview", f =>
             {
                 ShowOnly(overview.Root);
+                // The wallet missed the gem changes made while the overview was hidden.
+                PlayMakerFSM.BroadcastEvent("GemsUpdate");
                 overview.Overview.ShowTutorialMessage();
                 tb().AskForUserReviewAfterSomeTime();
             }).On("BackButton", "Quit").On("OpenCreation", "Creation").On("OpenSettings", "Settings").On("OpenShop", "Shop");

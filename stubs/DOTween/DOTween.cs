@@ -52,19 +52,21 @@ namespace DG.Tweening
             elapsed += dt;
             if (elapsed < delay) return;
             if (!started) { started = true; Startup(); }
+            if (killed) return;
             float t = elapsed - delay - completedLoops * duration;
             while (loops < 0 && duration > 0f && t >= duration) { completedLoops++; t -= duration; }
             if (t < duration)
             {
                 position = t;
                 Apply(duration > 0f ? t / duration : 1f);
-                onUpdate?.Invoke();
+                if (!killed) onUpdate?.Invoke();
                 return;
             }
             completedLoops++;
             if (loops > 1 && completedLoops < loops) { position = 0f; Apply(0f); onUpdate?.Invoke(); return; }
             position = duration;
             Apply(1f);
+            if (killed) return;
             onUpdate?.Invoke();
             Finish();
         }
@@ -85,8 +87,15 @@ namespace DG.Tweening
             this.target = target; theGetter = getter; theSetter = setter; theEnd = end; this.duration = duration; theLerp = lerp;
         }
 
-        internal override void Startup() => theStart = theGetter();
-        internal override void Apply(float t) => theSetter(theLerp(theStart, theEnd, Eases.Evaluate(ease, t)));
+        internal override void Startup() => Safe(() => theStart = theGetter());
+        internal override void Apply(float t) => Safe(() => theSetter(theLerp(theStart, theEnd, Eases.Evaluate(ease, t))));
+
+        /// <summary>Safe mode: a getter or setter that fails (its object is gone) kills the tween.</summary>
+        void Safe(Action action)
+        {
+            try { action(); }
+            catch (NullReferenceException) { Kill(); }
+        }
     }
 
     internal static class TweenManager
