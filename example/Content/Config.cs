@@ -68,9 +68,11 @@ namespace Example
                 parent.SubCategories.Add(sub);
             }
 
-            // Two islands of craft puzzles from cat3; cat3_018 gets the one-time drawing hint.
-            var craft = config.Categories[2].Puzzles;
+            // Two islands of craft puzzles from cat3; cat3_018 gets the one-time drawing hint. The
+            // second island's last puzzle is in the cat3_1 pack, so it is locked until bought.
+            var craft = new List<PuzzleProperties>(config.Categories[2].Puzzles);
             craft[0].GameId = "cat3_018";
+            craft[5] = config.Categories[2].SubCategories[0].Puzzles[0];
             var placements = new[] { WorldPlacementType.Ground, WorldPlacementType.Air, WorldPlacementType.Water };
             for (int w = 0; w < 2; w++)
             {

@@ -152,7 +152,17 @@ namespace Example
             g.State("Shop", f => ShowPopup(f, "ShopPopup")).On("Closed", "Overview");
 
             // Games: opened from a box, the creation screen or a world.
-            g.Global("GameOpen", "LoadGame");
+            // A locked puzzle (asked for from an island) leads to its pack's promo on the overview.
+            g.Global("GameOpen", "OpenGame");
+            g.State("OpenGame", f => f.SendEvent(tb().GameManager.IsNextGameUnlocked() ? "Unlocked" : "Locked"))
+                .On("Unlocked", "LoadGame").On("Locked", "ToNextGame");
+            g.State("ToNextGame", f =>
+            {
+                tb().CreationManager.CloseWorld();
+                ShowOnly(overview.Root);
+                overview.Overview.CenterOnNextGame();
+                f.SendEvent("Shown");
+            }).On("Shown", "Overview");
             g.State("LoadGame", f => tb().GameManager.LoadGame(f)).On("OK", "Game").On("NOK", "CancelGame");
             g.State("CancelGame", f =>
             {
