@@ -209,5 +209,23 @@ namespace Tests
                 Assert.NotNull(GameObject.Find("Island_2"));
             }
         }
+
+        [Fact]
+        public void ALockedPictureLeadsToItsPackPromoOnTheOverview()
+        {
+            using (var app = Start())
+            {
+                Inventory.AddCompletedWorld(0);
+                Restart(app);
+                Open(app, 2);
+                app.Run("tap 540 1000", "wait 1");
+                var locked = Object.FindObjectsOfType<WorldPlacement>().Single(p => p.LockIcon.activeSelf);
+                app.Host.Tap(Center(locked));
+                app.Run("frames 10", "click Button1", "wait 2");
+                Assert.Null(Object.FindObjectOfType<World>());
+                Assert.Null(Toolbox.Shared.GameManager.NextGameProperties);
+                Assert.Contains(app.Screen(), l => l.Contains("InfoBox(Clone)/Label \"Unlock this pack to complete your island.\""));
+            }
+        }
     }
 }
