@@ -120,8 +120,5 @@ namespace HutongGames.PlayMaker
         public FsmGameObject GetFsmGameObject(string name) => Get<FsmGameObject>(name);
         public FsmObject GetFsmObject(string name) => Get<FsmObject>(name);
         public FsmEnum GetFsmEnum(string name) => Get<FsmEnum>(name);
-        public FsmString GetFsmString(string name) => Get<FsmString>(name);
-        public FsmInt GetFsmInt(string name) => Get<FsmInt>(name);
-        public FsmBool GetFsmBool(string name) => Get<FsmBool>(name);
     }
 }

@@ -17,9 +17,7 @@ namespace UnityEngine
             set => m_Name = value ?? "";
         }
 
-        public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => theId;
 
         internal static bool IsAlive(Object o) => (object)o != null && !o.m_Destroyed;
 
@@ -44,7 +42,4 @@ namespace UnityEngine
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 }

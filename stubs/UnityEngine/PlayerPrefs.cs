@@ -21,26 +21,17 @@ namespace UnityEngine
 
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-        public static void SetFloat(string key, float value) => Set(key, value);
 
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, value ?? "");
 
-        public static bool HasKey(string key)
-        {
-            lock (theLock) return Values.ContainsKey(key);
-        }
 
         public static void DeleteKey(string key)
         {
             lock (theLock) if (Values.Remove(key)) Write();
         }
 
-        public static void DeleteAll()
-        {
-            lock (theLock) { Values.Clear(); Write(); }
-        }
 
         /// <summary>Every change is already on disk; this writes the file once more.</summary>
         public static void Save()

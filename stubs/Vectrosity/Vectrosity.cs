@@ -57,7 +57,6 @@ namespace Vectrosity
         public void SetCanvas(Canvas canvas, bool worldPositionStays) => rectTransform.SetParent(canvas.transform, worldPositionStays);
 
         public void Draw() { }
-        public void Draw3D() { }
         public void Draw3DAuto() { }
 
         public static void Destroy(ref VectorLine line)

@@ -125,7 +125,6 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
 
-        public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
 
         public void SetUVs(int channel, List<Vector2> uvs)
         {

@@ -40,8 +40,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
 
         public float aspect
         {
@@ -49,7 +47,6 @@ namespace UnityEngine
             set => m_Aspect = value;
         }
 
-        public void ResetAspect() => m_Aspect = -1f;
 
         /// <summary>Half the visible height and width at one unit in front of the camera (perspective)
         /// or of the view (orthographic).</summary>
@@ -171,7 +168,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public Material sharedMaterial { get; set; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] materials { get => new[] { sharedMaterial }; set => sharedMaterial = value?.FirstOrDefault(); }
         public int sortingOrder { get; set; }
 
         /// <summary>World-space box of the mesh, or of the object's rect for text renderers.</summary>
@@ -208,7 +204,6 @@ namespace UnityEngine
 
         public int value;
         public static int NameToLayer(string layerName) => Array.IndexOf(theNames, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < theNames.Length ? theNames[layer] : "";
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
     }
@@ -256,8 +251,6 @@ namespace UnityEngine
         static readonly List<Animator> theLive = new List<Animator>();
         static Animator() => Engine.s_ResetHooks.Add(theLive.Clear);
 
-        /// <summary>Name of the state the animator is in (remembered from Play, triggers and bools).</summary>
-        public string currentState => m_State?.name;
 
         internal override void OnAwake()
         {
@@ -285,7 +278,6 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) => Transition(name);
-        public void ResetTrigger(string name) { }
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;
 
         public void SetBool(string name, bool value)
@@ -364,8 +356,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool playOnAwake { get; set; }
         [NonSerialized] bool m_Playing;
         public bool isPlaying => m_Playing && !mute;
 

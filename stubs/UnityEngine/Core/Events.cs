@@ -48,11 +48,9 @@ namespace UnityEngine.Events
         public void AddPersistentListener(Object target, string methodName, string argument = null) =>
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, stringArgument = argument, hasArgument = argument != null });
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void AddDelegate(Delegate d) { if (d != null) theListeners.Add(d); }
         protected void RemoveDelegate(Delegate d) => theListeners.Remove(d);
-        public void RemoveAllListeners() => theListeners.Clear();
 
         protected void InvokeAll(params object[] args)
         {

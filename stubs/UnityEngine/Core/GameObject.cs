@@ -162,7 +162,6 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             SceneData.LoadedObjects().Where(go => go.m_Tag == tag && go.activeInHierarchy).ToArray();
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -247,9 +246,6 @@ namespace UnityEngine
         }
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

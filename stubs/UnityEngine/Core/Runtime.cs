@@ -150,7 +150,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -187,10 +186,8 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0.0";
         public static string identifier { get; set; } = "com.example.puzzle";
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static string persistentDataPath => Folder("persistent");
         public static string temporaryCachePath => Folder("cache");
 
         public delegate void LowMemoryCallback();
@@ -219,7 +216,6 @@ namespace UnityEngine
     {
         public static string operatingSystem => Environment.OSVersion.ToString();
         public static string deviceModel => "Host";
-        public static string deviceUniqueIdentifier => "host-device";
     }
 
     public static class Debug
@@ -238,7 +234,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
@@ -261,17 +256,13 @@ namespace UnityEngine
         public static int touchCount => theTouches.Length;
         public static Touch[] touches => (Touch[])theTouches.Clone();
         public static Touch GetTouch(int index) => theTouches[index];
-        public static bool touchSupported => true;
-        public static bool multiTouchEnabled { get; set; } = true;
 
         public static Vector3 mousePosition { get; private set; }
         public static bool GetMouseButtonDown(int button) => button == 0 && theTouches.Length > 0 && theTouches[0].phase == TouchPhase.Began;
         public static bool GetMouseButtonUp(int button) => button == 0 && theTouches.Length > 0 && (theTouches[0].phase == TouchPhase.Ended || theTouches[0].phase == TouchPhase.Canceled);
-        public static bool GetMouseButton(int button) => button == 0 && theTouches.Length > 0;
 
         public static bool GetKey(KeyCode key) => theKeysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => theKeysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => theKeysUp.Contains(key);
 
         /// <summary>Host: the touches of the next frame.</summary>
         public static void FeedTouches(params Touch[] touches) => theNextTouches = touches;

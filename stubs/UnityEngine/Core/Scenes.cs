@@ -72,9 +72,7 @@ namespace UnityEngine.SceneManagement
 
         public bool IsValid() => m_Data != null && SceneData.s_All.Contains(m_Data);
         public string name => m_Data?.name;
-        public bool isLoaded => IsValid() && m_Data.loaded;
         public int handle => m_Data?.handle ?? 0;
-        public int rootCount => m_Data?.roots.Count ?? 0;
         public GameObject[] GetRootGameObjects() => m_Data?.roots.Where(g => !g.m_Destroyed).ToArray() ?? new GameObject[0];
     }
 
@@ -100,7 +98,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name) => new Scene(SceneData.s_All.FirstOrDefault(s => s.name == name && s.loaded));
 
-        public static Scene GetActiveScene() => new Scene(SceneData.Active);
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {

@@ -60,13 +60,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -83,15 +77,6 @@ namespace UnityEngine
             m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
             m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
 
-        /// <summary>Transforms a point with the full matrix and divides by the resulting w.</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-            return new Vector3(x * w, y * w, z * w);
-        }
 
         /// <summary>Transforms a point by the affine part (no projection).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
@@ -105,17 +90,6 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++)
-                        r[i, j] = this[j, i];
-                return r;
-            }
-        }
 
         /// <summary>The inverse; the zero matrix when this one is singular.</summary>
         public Matrix4x4 inverse
@@ -153,12 +127,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-            return m;
-        }
 
         public static Matrix4x4 Scale(Vector3 vector)
         {
@@ -190,30 +158,6 @@ namespace UnityEngine
             return m;
         }
 
-        /// <summary>OpenGL-style perspective projection; fov is the vertical field of view in degrees.</summary>
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
 
-        /// <summary>OpenGL-style orthographic projection of the view-space box to [-1, 1] (near at z = -1).</summary>
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m03 = -(right + left) / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
     }
 }

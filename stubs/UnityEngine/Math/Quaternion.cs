@@ -159,19 +159,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Spherical interpolation along the shorter arc, t clamped to [0, 1].</summary>
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float d = Dot(a, b);
-            if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
-            if (d > 0.9995f) return LerpRaw(a, b, t);
-            double theta = Math.Acos(Math.Min(d, 1f));
-            double sinTheta = Math.Sin(theta);
-            float wa = (float)(Math.Sin((1 - t) * theta) / sinTheta);
-            float wb = (float)(Math.Sin(t * theta) / sinTheta);
-            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
-        }
 
         /// <summary>Linear interpolation along the shorter arc, t clamped to [0, 1], result normalized.</summary>
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)

@@ -47,15 +47,5 @@ namespace UnityEngine
             return (int)(minInclusive - (long)(NextUInt() % (ulong)((long)minInclusive - maxExclusive)));
         }
 
-        /// <summary>A point inside (or on) the circle of radius 1, uniformly spread.</summary>
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float r = (float)Math.Sqrt(value);
-                float a = value * 2f * Mathf.PI;
-                return new Vector2((float)Math.Cos(a) * r, (float)Math.Sin(a) * r);
-            }
-        }
     }
 }

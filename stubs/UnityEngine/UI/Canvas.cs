@@ -19,7 +19,6 @@ namespace UnityEngine
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
-        public int sortingLayerID { get; set; }
 
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; Drive(); } }
         public Camera worldCamera { get => m_WorldCamera; set { m_WorldCamera = value; Drive(); } }
@@ -89,13 +88,8 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : UnityEngine.EventSystems.UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 
         Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
-        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ScaleWithScreenSize;
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; } = 1f;
 
         public Vector2 referenceResolution
         {

@@ -34,7 +34,6 @@ namespace UnityEngine.EventSystems
         public int depth { get; set; }
         public int sortingOrder { get; set; }
         public Vector2 screenPosition { get; set; }
-        public bool isValid => module != null && gameObject != null;
     }
 
     public class BaseEventData
@@ -62,9 +61,7 @@ namespace UnityEngine.EventSystems
         public bool eligibleForClick { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
         public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
-        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
     }
 
     public static class ExecuteEvents

@@ -45,14 +45,11 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Selectable : UIBehaviour

@@ -17,7 +17,6 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public bool inertia { get; set; } = true;
         public Vector2 velocity { get; set; }
         [NonSerialized] bool theDragging;
         [NonSerialized] Vector2 thePointerStart;
@@ -97,12 +96,10 @@ namespace UnityEngine.UI
         public int vertical => top + bottom;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
 
         protected List<RectTransform> Children =>
             transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).OfType<RectTransform>().ToList();
@@ -149,9 +146,6 @@ namespace UnityEngine.UI
     {
         public float spacing { get; set; }
         public bool childControlWidth { get; set; }
-        public bool childControlHeight { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
     }
 
     /// <summary>Stacks the children from the top, each keeping its height; with childControlWidth
