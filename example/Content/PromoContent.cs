@@ -12,6 +12,7 @@ namespace Example
     /// </summary>
     public static class PromoContent
     {
+        /// <summary>The promo's panel, text, hide animation and FSM.</summary>
         static (RectTransform root, PromoBase promo, PlayMakerFSM fsm) Frame(string name, string textKey)
         {
             var rt = Ui.Stretch(null, name);
@@ -25,11 +26,7 @@ namespace Example
             rt.gameObject.Animator(controller);
             Ui.Rect(rt, "Text", 0f, 1f, 1f, 1f, 0f, -30f, -60f, 100f, 0.5f, 1f).Text(textKey, Colors.Text, 36f);
             promo.TutorialInfoPoint = Ui.Rect(rt, "TutorialInfoPoint", 0.5f, 1f, 0.5f, 1f, 0f, 0f, 10f, 10f).gameObject;
-            promo.GemLabel = Ui.Rect(rt, "GemLabel", 0f, 0f, 0f, 0f, 0f, 0f, 10f, 10f).Text("", Colors.Text, 30f);
-            promo.PriceLabel = Ui.Rect(rt, "PriceLabel", 0f, 0f, 0f, 0f, 0f, 0f, 10f, 10f).Text("", Colors.Text, 30f);
-            promo.GemLabel.gameObject.SetActive(false);
-            promo.PriceLabel.gameObject.SetActive(false);
-            return (rt, promo, null);
+            return (rt, promo, rt.gameObject.Fsm(name, Graph(name)));
         }
 
         static FsmTemplate Graph(string name)
@@ -73,8 +70,7 @@ namespace Example
         /// <summary>A pack: a gem button (price in gems) and a buy button (store price).</summary>
         public static GameObject BuildPackPromo()
         {
-            var (rt, promo, _) = Frame("PackPromo", "promo_pack_body");
-            var fsm = rt.gameObject.Fsm("PackPromo", Graph("PackPromo"));
+            var (rt, promo, fsm) = Frame("PackPromo", "promo_pack_body");
             var gems = Ui.UIButton(rt, "GemButton", null, 0.5f, 0f, 0.5f, 0f, -220f, 110f, 400f, 120f);
             gems.SendsEvent(fsm, "PayGems");
             promo.GemLabel = Ui.Label(gems.transform, "Label", "", Colors.ButtonText, 34f);
@@ -87,9 +83,13 @@ namespace Example
         /// <summary>A category that comes with the subscription: its button opens the shop.</summary>
         public static GameObject BuildSubscriptionCategoryPromo()
         {
-            var (rt, _, _) = Frame("SubscriptionCategoryPromo", "promo_subscription_category_body");
-            var fsm = rt.gameObject.Fsm("SubscriptionCategoryPromo", Graph("SubscriptionCategoryPromo"));
+            var (rt, promo, fsm) = Frame("SubscriptionCategoryPromo", "promo_subscription_category_body");
             Ui.UIButton(rt, "ShopButton", "popup_shop_title", 0.5f, 0f, 0.5f, 0f, 0f, 110f, 500f, 120f).SendsEvent(fsm, "OpenShop");
+            // The banner sets prices on every locked category's promo; here nothing shows them.
+            promo.GemLabel = Ui.Rect(rt, "GemLabel", 0f, 0f, 0f, 0f).Text("", Colors.Text);
+            promo.PriceLabel = Ui.Rect(rt, "PriceLabel", 0f, 0f, 0f, 0f).Text("", Colors.Text);
+            promo.GemLabel.gameObject.SetActive(false);
+            promo.PriceLabel.gameObject.SetActive(false);
             return rt.gameObject;
         }
 
@@ -97,8 +97,7 @@ namespace Example
         /// shop.</summary>
         public static GameObject BuildSubscriptionPromo()
         {
-            var (rt, _, _) = Frame("SubscriptionPromo", "promo_subscription_body");
-            var fsm = rt.gameObject.Fsm("SubscriptionPromo", Graph("SubscriptionPromo"));
+            var (rt, _, fsm) = Frame("SubscriptionPromo", "promo_subscription_body");
             var subscribe = Ui.UIButton(rt, "SubscribeButton", "---", 0.5f, 0f, 0.5f, 0f, -220f, 110f, 400f, 120f);
             var purchasable = subscribe.gameObject.AddComponent<PurchasableProduct>();
             purchasable.productId = PurchaseManager.ProductId.polyisland_sub_m_1;
