@@ -119,19 +119,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
 
-        public Bounds bounds
-        {
-            get
-            {
-                var b = new Bounds(transform.position, Vector3.zero);
-                var lb = LocalBounds;
-                var m = transform.localToWorldMatrix;
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(m.MultiplyPoint3x4(lb.center + Vector3.Scale(lb.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return b;
-            }
-        }
-
         /// <summary>Tests the ray against the collider's box in its own space, so a rotated or scaled
         /// box is hit where it stands in the world; distance is in world units.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)

@@ -289,19 +289,7 @@ namespace UnityEngine
             scene.loaded = false;
             try { build(); }
             finally { scene.loaded = true; }
-            foreach (var root in scene.roots.ToArray()) AwakenHierarchyDeferred(root);
-            FlushAwakes();
-        }
-
-        static readonly List<GameObject> thePendingAwakes = new List<GameObject>();
-        static void AwakenHierarchyDeferred(GameObject root) => thePendingAwakes.Add(root);
-
-        internal static void FlushAwakes()
-        {
-            var list = new List<Component>();
-            foreach (var root in thePendingAwakes) Collect(root, list);
-            thePendingAwakes.Clear();
-            foreach (var c in list.OrderBy(ExecutionOrder)) Awaken(c);
+            AwakenHierarchy(scene.roots.ToArray());
         }
 
         internal static void ActivationChanged(GameObject go, bool wasLive)

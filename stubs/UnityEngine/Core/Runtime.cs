@@ -80,12 +80,12 @@ namespace UnityEngine
             else c.OnAwake();
         }
 
-        /// <summary>Awakes every component in the active part of a hierarchy, parents first, sorted by
-        /// DefaultExecutionOrder where the attribute is given.</summary>
-        internal static void AwakenHierarchy(GameObject root)
+        /// <summary>Awakes every component in the active part of the hierarchies, parents first,
+        /// sorted by DefaultExecutionOrder where the attribute is given.</summary>
+        internal static void AwakenHierarchy(params GameObject[] roots)
         {
             var list = new List<Component>();
-            Collect(root, list);
+            foreach (var root in roots) Collect(root, list);
             foreach (var c in list.OrderBy(ExecutionOrder)) Awaken(c);
         }
 

@@ -92,7 +92,7 @@ namespace UnityEngine.SceneManagement
             SceneData.Building = data;
             try { build(); }
             finally { SceneData.Building = previous; data.loaded = true; }
-            foreach (var root in data.roots.ToArray()) Engine.AwakenHierarchy(root);
+            Engine.AwakenHierarchy(data.roots.ToArray());
             return new AsyncOperation { isDone = true };
         }
 
