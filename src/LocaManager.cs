@@ -69,10 +69,7 @@ namespace CalleRio
         {
             switch (language)
             {
-                case SystemLanguage.Dutch: return "nl";
-                case SystemLanguage.French: return "fr";
-                case SystemLanguage.German: return "de";
-                case SystemLanguage.Spanish: return "es";
+                case SystemLanguage.English: return "en";
                 default: return DefaultLanguageKey;
             }
         }

@@ -11,7 +11,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InExpo, OutExpo, InOutExpo, InBack, OutBack, InOutBack }
+    public enum Ease { Unset, OutQuad, InOutQuad, OutCubic, InExpo, OutExpo, InOutExpo, InBack, OutBack }
 
     public abstract class Tween
     {
@@ -33,8 +33,6 @@ namespace DG.Tweening
             killed = true;
             TweenManager.Remove(this);
         }
-
-        public bool IsActive() => !killed;
 
         internal abstract void Startup();
         internal abstract void Apply(float t);
@@ -137,14 +135,10 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
                 case Ease.Unset:
                 case Ease.OutQuad: return -t * (t - 2f);
                 case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
-                case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: { float u = t - 1f; return u * u * u + 1f; }
-                case Ease.InOutCubic: return t < 0.5f ? 4f * t * t * t : (t - 1f) * (2f * t - 2f) * (2f * t - 2f) + 1f;
                 case Ease.InExpo: return t <= 0f ? 0f : Mathf.Pow(2f, 10f * (t - 1f));
                 case Ease.OutExpo: return t >= 1f ? 1f : 1f - Mathf.Pow(2f, -10f * t);
                 case Ease.InOutExpo:
@@ -153,13 +147,6 @@ namespace DG.Tweening
                     return t < 0.5f ? 0.5f * Mathf.Pow(2f, 20f * t - 10f) : 1f - 0.5f * Mathf.Pow(2f, -20f * t + 10f);
                 case Ease.InBack: return t * t * ((Back + 1f) * t - Back);
                 case Ease.OutBack: { float u = t - 1f; return u * u * ((Back + 1f) * u + Back) + 1f; }
-                case Ease.InOutBack:
-                {
-                    float s = Back * 1.525f, u = t * 2f;
-                    if (u < 1f) return 0.5f * (u * u * ((s + 1f) * u - s));
-                    u -= 2f;
-                    return 0.5f * (u * u * ((s + 1f) * u + s) + 2f);
-                }
                 default: return t;
             }
         }
@@ -169,11 +156,6 @@ namespace DG.Tweening
     {
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) =>
             TweenManager.Make(null, getter, setter, endValue, duration, Color.LerpUnclamped);
-
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            TweenManager.Make(null, getter, setter, endValue, duration, Mathf.LerpUnclamped);
-
-        public static int Kill(object targetOrId, bool complete = false) => TweenManager.KillTarget(targetOrId, complete);
     }
 
     public static class TweenSettingsExtensions

@@ -72,7 +72,5 @@ namespace Ez.DataManager
             => Prefs.EzPrefs.Load(defaultValue, key, decrypt, keyId);
 
         public static void Save<T>(T value, string key) => Prefs.EzPrefs.Save(value, key);
-
-        public static string Encrypt(string text, int keyId = 0) => Prefs.EzPrefs.Encrypt(text, keyId);
     }
 }

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class NativeGallery
 {
-    public enum Permission { Denied = 0, Granted = 1, ShouldAsk = 2 }
+    public enum Permission { Denied = 0, Granted = 1 }
 
     /// <summary>error is null when the image was saved.</summary>
     public delegate void MediaSaveCallback(string error);

@@ -27,12 +27,10 @@ namespace Unity.Notifications.Android
         public AndroidNotification(string title, string text, DateTime fireTime) : this()
         {
             Title = title;
-            Text = text;
             FireTime = fireTime;
         }
 
         public string Title { get; set; }
-        public string Text { get; set; }
         public DateTime FireTime { get; set; }
         public int Number { get; set; }
         public string IntentData { get; set; }

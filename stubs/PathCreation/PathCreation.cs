@@ -1,11 +1,11 @@
 // Stand-in for PathCreation: a PathCreator holds its path's points (local to its transform), and
-// path.GetPoint(t) walks along them by distance.
+// path.GetPoint(t, EndOfPathInstruction.Stop) walks along them by distance.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace PathCreation
 {
-    public enum EndOfPathInstruction { Loop, Reverse, Stop }
+    public enum EndOfPathInstruction { Stop }
 
     public class PathCreator : MonoBehaviour
     {
@@ -34,17 +34,11 @@ namespace PathCreation
 
         public float length => theDistances.Count > 0 ? theDistances[theDistances.Count - 1] : 0f;
 
-        /// <summary>The point at fraction t of the path's length.</summary>
-        public Vector3 GetPoint(float t, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop)
+        /// <summary>The point at fraction t (clamped to [0, 1]) of the path's length.</summary>
+        public Vector3 GetPoint(float t, EndOfPathInstruction endOfPathInstruction)
         {
             if (thePoints.Count == 0) return Vector3.zero;
-            switch (endOfPathInstruction)
-            {
-                case EndOfPathInstruction.Loop: t = Mathf.Repeat(t, 1f); break;
-                case EndOfPathInstruction.Reverse: t = Mathf.PingPong(t, 1f); break;
-                default: t = Mathf.Clamp01(t); break;
-            }
-            float d = t * length;
+            float d = Mathf.Clamp01(t) * length;
             for (int i = 1; i < thePoints.Count; i++)
             {
                 if (d > theDistances[i]) continue;

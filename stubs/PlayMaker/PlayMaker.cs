@@ -90,17 +90,11 @@ namespace HutongGames.PlayMaker
         public FsmTemplate Global(string eventName, string targetState) { globalTransitions[eventName] = targetState; return this; }
     }
 
-    public abstract class NamedVariable
-    {
-        public string Name { get; internal set; }
-    }
+    public abstract class NamedVariable { }
 
     public sealed class FsmGameObject : NamedVariable { public GameObject Value { get; set; } }
     public sealed class FsmObject : NamedVariable { public UnityEngine.Object Value { get; set; } }
     public sealed class FsmEnum : NamedVariable { public Enum Value { get; set; } }
-    public sealed class FsmString : NamedVariable { public string Value { get; set; } }
-    public sealed class FsmInt : NamedVariable { public int Value { get; set; } }
-    public sealed class FsmBool : NamedVariable { public bool Value { get; set; } }
 
     /// <summary>Variables by name; asking for one that does not exist yet makes it.</summary>
     public class FsmVariables
@@ -113,7 +107,7 @@ namespace HutongGames.PlayMaker
 
         T Get<T>(string name) where T : NamedVariable, new()
         {
-            if (!theVariables.TryGetValue(name, out var v) || !(v is T)) theVariables[name] = v = new T { Name = name };
+            if (!theVariables.TryGetValue(name, out var v) || !(v is T)) theVariables[name] = v = new T();
             return (T)v;
         }
 

@@ -40,9 +40,9 @@ namespace SimpleJSON
     }
 
     /// <summary>
-    /// A JSON value. Reading a key or index that is not there (or reading any key of a node that is
-    /// no object) gives a JSONNull: IsNull is true, the other Is… checks are false, the numbers are
-    /// 0, AsBool is false, Value is "" and AsObject/AsArray are new empty containers.
+    /// A JSON value. Reading a key that is not there (or reading any key of a node that is no
+    /// object) gives a JSONNull: IsNull is true, the other Is… checks are false, the numbers are 0,
+    /// AsBool is false, Value is "" and AsObject is a new empty object.
     /// </summary>
     public abstract class JSONNode
     {
@@ -52,37 +52,23 @@ namespace SimpleJSON
             set => throw new InvalidOperationException("JSON node is not an object: " + GetType().Name);
         }
 
-        public virtual JSONNode this[int index]
-        {
-            get => new JSONNull();
-            set => throw new InvalidOperationException("JSON node is not an array: " + GetType().Name);
-        }
-
         public virtual string Value { get => ""; set { } }
-        public virtual int Count => 0;
 
         public virtual bool IsNull => false;
         public virtual bool IsString => false;
         public virtual bool IsNumber => false;
         public virtual bool IsBoolean => false;
-        public virtual bool IsObject => false;
-        public virtual bool IsArray => false;
 
         public virtual double AsDouble
         {
             get => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0.0;
         }
         public virtual int AsInt => (int)AsDouble;
-        public virtual float AsFloat => (float)AsDouble;
-        public virtual long AsLong => long.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l) ? l : (long)AsDouble;
         public virtual bool AsBool => bool.TryParse(Value, out var b) && b;
         public JSONObject AsObject => this as JSONObject ?? new JSONObject();
-        public JSONArray AsArray => this as JSONArray ?? new JSONArray();
 
         public virtual void Add(string key, JSONNode item) => throw new InvalidOperationException("JSON node is not an object: " + GetType().Name);
         public virtual void Add(JSONNode item) => throw new InvalidOperationException("JSON node is not an array: " + GetType().Name);
-        /// <summary>Removes the key; gives the removed node, or null when it was not there.</summary>
-        public virtual JSONNode Remove(string key) => null;
 
         /// <summary>Compact JSON text.</summary>
         public override string ToString()
@@ -118,17 +104,6 @@ namespace SimpleJSON
         }
 
         public static implicit operator JSONNode(string s) => s == null ? new JSONNull() : new JSONString(s);
-        public static implicit operator JSONNode(int n) => new JSONNumber(n);
-        public static implicit operator JSONNode(long n) => new JSONNumber(n);
-        public static implicit operator JSONNode(float n) => new JSONNumber(n);
-        public static implicit operator JSONNode(double n) => new JSONNumber(n);
-        public static implicit operator JSONNode(bool b) => new JSONBool(b);
-
-        public static implicit operator string(JSONNode node) => node?.Value;
-        public static implicit operator int(JSONNode node) => node == null ? 0 : node.AsInt;
-        public static implicit operator float(JSONNode node) => node == null ? 0f : node.AsFloat;
-        public static implicit operator double(JSONNode node) => node == null ? 0.0 : node.AsDouble;
-        public static implicit operator bool(JSONNode node) => node != null && node.AsBool;
     }
 
     /// <summary>Keys keep the order they were first added in; setting an existing key replaces its value in place.</summary>
@@ -142,12 +117,7 @@ namespace SimpleJSON
             set => theItems[key] = value ?? new JSONNull();
         }
 
-        public override int Count => theItems.Count;
-        public override bool IsObject => true;
-
         public override void Add(string key, JSONNode item) => this[key] = item;
-
-        public override JSONNode Remove(string key) => theItems.Remove(key, out var node) ? node : null;
 
         public IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() => theItems.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -171,20 +141,6 @@ namespace SimpleJSON
     public class JSONArray : JSONNode
     {
         readonly List<JSONNode> theItems = new List<JSONNode>();
-
-        /// <summary>An index past the end reads as a JSONNull; setting it appends.</summary>
-        public override JSONNode this[int index]
-        {
-            get => index >= 0 && index < theItems.Count ? theItems[index] : new JSONNull();
-            set
-            {
-                if (index >= 0 && index < theItems.Count) theItems[index] = value ?? new JSONNull();
-                else Add(value);
-            }
-        }
-
-        public override int Count => theItems.Count;
-        public override bool IsArray => true;
 
         public override void Add(JSONNode item) => theItems.Add(item ?? new JSONNull());
         /// <summary>Arrays have no keys: the item is appended.</summary>
@@ -227,7 +183,6 @@ namespace SimpleJSON
         }
         public override bool IsNumber => true;
         public override double AsDouble => theValue;
-        public override long AsLong => (long)theValue;
         public override bool AsBool => theValue != 0.0;
 
         internal override void Write(StringBuilder sb) => sb.Append(Value);

@@ -12,7 +12,7 @@ namespace UnityEngine.Advertisements
 
     public enum UnityAdsShowError { NOT_READY }
 
-    public enum UnityAdsShowCompletionState { SKIPPED, COMPLETED, UNKNOWN }
+    public enum UnityAdsShowCompletionState { COMPLETED, UNKNOWN }
 
     public interface IUnityAdsInitializationListener
     {

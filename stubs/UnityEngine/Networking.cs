@@ -20,7 +20,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient theClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         // Arrived answers, run on the main thread by the frame loop.

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.PlayerPrefs: typed (int, float, string) preferences kept in
-// playerprefs.json in the host's data folder (Engine.DataDir), written on every change.
+// Stand-in for UnityEngine.PlayerPrefs: typed (int, string) preferences kept in playerprefs.json in
+// the host's data folder (Engine.DataDir), written on every change; float values in the file are kept.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,14 +15,9 @@ namespace UnityEngine
         static Dictionary<string, object> theValues;
         static string theLoadedDir;
 
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, value);
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, value ?? "");
 
@@ -30,13 +25,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             lock (theLock) if (Values.Remove(key)) Write();
-        }
-
-
-        /// <summary>Every change is already on disk; this writes the file once more.</summary>
-        public static void Save()
-        {
-            lock (theLock) Write();
         }
 
         /// <summary>The stored value when it has type T, else the default (as Unity does for a type mismatch).</summary>

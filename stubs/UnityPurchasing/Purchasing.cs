@@ -16,7 +16,7 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason { UserCancelled, PaymentDeclined }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public interface IStoreListener
     {
@@ -45,10 +45,9 @@ namespace UnityEngine.Purchasing
 
     public class ProductDefinition
     {
-        internal ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+        internal ProductDefinition(string id) { this.id = id; }
         public string id { get; }
         public string storeSpecificId => id;
-        public ProductType type { get; }
     }
 
     public class ProductMetadata
@@ -95,7 +94,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            theProducts.Add(new ProductDefinition(id, type));
+            theProducts.Add(new ProductDefinition(id));
             return this;
         }
     }

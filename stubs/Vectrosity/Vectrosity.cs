@@ -5,18 +5,12 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-    public enum LineType { Continuous, Discrete, Points }
-    public enum Joins { Fill, Weld, None }
+    public enum LineType { Continuous, Discrete }
+    public enum Joins { Weld }
 
     public class VectorLine
     {
-        static Camera theCamera3D, theCanvasCamera;
-
-        public string name;
         public List<Vector3> points3 = new List<Vector3>();
-        public List<Vector2> points2;
-        public float lineWidth;
-        public LineType lineType;
         public Color color = Color.white;
         public Material material;
         public Texture texture;
@@ -25,24 +19,22 @@ namespace Vectrosity
 
         public int layer { get => rectTransform.gameObject.layer; set => rectTransform.gameObject.layer = value; }
 
-        public VectorLine(string name, List<Vector3> points, float width, LineType lineType) : this(name, width, lineType)
+        public VectorLine(string name, List<Vector3> points, float width, LineType lineType) : this(name)
         {
             points3 = points;
         }
 
-        public VectorLine(string name, List<Vector2> points, float width, LineType lineType, Joins joins) : this(name, width, lineType)
-        {
-            points2 = points;
-        }
+        /// <summary>Drawing draws nothing, so a 2D line's points are not kept.</summary>
+        public VectorLine(string name, List<Vector2> points, float width, LineType lineType, Joins joins) : this(name) { }
 
-        VectorLine(string name, float width, LineType lineType)
+        VectorLine(string name)
         {
-            this.name = name; lineWidth = width; this.lineType = lineType;
             rectTransform = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
         }
 
-        public static void SetCamera3D(Camera camera) => theCamera3D = camera;
-        public static void SetCanvasCamera(Camera camera) => theCanvasCamera = camera;
+        /// <summary>Drawing draws nothing, so the cameras are not kept.</summary>
+        public static void SetCamera3D(Camera camera) { }
+        public static void SetCanvasCamera(Camera camera) { }
 
         /// <summary>One segment (two points) per edge of every triangle of the mesh.</summary>
         public void MakeWireframe(Mesh mesh)

@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.AudioClip: a blank placeholder clip (length 0); no sound exists here. The
-// public constructor lets the stand-in make placeholders for missing sounds.
+// Stand-in for UnityEngine.AudioClip: a blank placeholder clip; no sound exists here. The public
+// constructor lets the stand-in make placeholders for missing sounds.
 namespace UnityEngine
 {
     public class AudioClip : Object
     {
         public AudioClip() { }
-
-        public float length => 0f;
     }
 }

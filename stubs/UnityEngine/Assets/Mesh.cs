@@ -136,16 +136,6 @@ namespace UnityEngine
             SetUVArray(channel, uvs?.ToArray(), "uv");
         }
 
-        /// <summary>Removes all vertex data and triangles.</summary>
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Triangles = new int[0];
-            m_Colors = new Color[0];
-            m_UVs = NewUVs();
-            m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
-        }
-
         void SetUVArray(int channel, Vector2[] value, string what)
         {
             if (value == null || value.Length == 0) { m_UVs[channel] = new Vector2[0]; return; }

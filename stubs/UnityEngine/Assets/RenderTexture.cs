@@ -19,13 +19,11 @@ namespace UnityEngine
         /// <summary>The render target that ReadPixels reads from; null stands for the screen.</summary>
         public static RenderTexture active { get; set; }
 
-        public int antiAliasing { get; set; } = 1;
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0,
             RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
         {
-            return new RenderTexture(width, height, depthBuffer) { antiAliasing = antiAliasing };
+            return new RenderTexture(width, height, depthBuffer);
         }
 
         /// <summary>Gives the texture back; it is not pooled here, so this does nothing.</summary>

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { SolidColor = 2, Depth = 3 }
 
     public sealed class Camera : Behaviour
     {
@@ -26,7 +26,6 @@ namespace UnityEngine
         public bool forceIntoRenderTexture { get; set; }
         float m_Aspect = -1f;
 
-        public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera[] allCameras => SceneData.LoadedObjects().Where(g => g.activeInHierarchy)
             .Select(g => g.GetComponent<Camera>()).Where(c => c != null && c.enabled).ToArray();
 
@@ -106,11 +105,7 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Collider collider { get; set; }
-        public Transform transform => collider?.transform;
     }
 
     public class Collider : Component
@@ -131,7 +126,7 @@ namespace UnityEngine
             var point = transform.localToWorldMatrix.MultiplyPoint3x4(localRay.GetPoint(localDistance));
             float distance = Vector3.Distance(ray.origin, point);
             if (distance > maxDistance) return false;
-            hitInfo = new RaycastHit { point = point, distance = distance, collider = this, normal = -ray.direction };
+            hitInfo = new RaycastHit { distance = distance };
             return true;
         }
     }
@@ -151,11 +146,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        bool m_Enabled = true;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public Material sharedMaterial { get; set; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public int sortingOrder { get; set; }
 
         /// <summary>World-space box of the mesh, or of the object's rect for text renderers.</summary>
         public Bounds bounds
@@ -189,10 +181,7 @@ namespace UnityEngine
         /// <summary>Unity's built-in layers and this project's own (its tag manager).</summary>
         static readonly string[] theNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Game", "Island" };
 
-        public int value;
         public static int NameToLayer(string layerName) => Array.IndexOf(theNames, layerName);
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
     }
 
     /// <summary>An animation state of the host's content: its length, the animation events it fires
@@ -200,7 +189,6 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationStateInfo
     {
-        public string name;
         public float length;
         public List<(float time, string function, string argument)> events = new List<(float, string, string)>();
         public Action<Animator> onEnter;
@@ -216,7 +204,7 @@ namespace UnityEngine
 
         public AnimationStateInfo State(string name, float length = 0f, Action<Animator> onEnter = null, string next = null)
         {
-            var s = new AnimationStateInfo { name = name, length = length, onEnter = onEnter, next = next };
+            var s = new AnimationStateInfo { length = length, onEnter = onEnter, next = next };
             states[name] = s;
             return s;
         }
@@ -233,7 +221,6 @@ namespace UnityEngine
         [NonSerialized] AnimationStateInfo m_State;
         [NonSerialized] float m_Time;
         [NonSerialized] int m_NextEvent;
-        [NonSerialized] readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
 
         static readonly List<Animator> theLive = new List<Animator>();
         static Animator() => Engine.s_ResetHooks.Add(theLive.Clear);
@@ -252,7 +239,7 @@ namespace UnityEngine
         {
             AnimationStateInfo state = null;
             if (runtimeAnimatorController == null || !runtimeAnimatorController.states.TryGetValue(stateName, out state))
-                state = new AnimationStateInfo { name = stateName };
+                state = new AnimationStateInfo();
             Enter(state, float.IsInfinity(normalizedTime) ? 0f : normalizedTime * state.length);
         }
 
@@ -265,13 +252,8 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) => Transition(name);
-        public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;
 
-        public void SetBool(string name, bool value)
-        {
-            m_Bools[name] = value;
-            Transition(name + "=" + (value ? "true" : "false"));
-        }
+        public void SetBool(string name, bool value) => Transition(name + "=" + (value ? "true" : "false"));
 
         void Transition(string key)
         {
@@ -300,17 +282,14 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         float m_Duration = 5f;
-        bool m_Loop;
         Color m_StartColor = Color.white;
         Mesh m_ShapeMesh;
-        [NonSerialized] float m_PlayTime = float.NegativeInfinity;
 
         public MainModule main => new MainModule(this);
         public ShapeModule shape => new ShapeModule(this);
-        public bool isPlaying => m_Loop ? m_PlayTime > float.NegativeInfinity : Time.time - m_PlayTime < m_Duration;
 
-        public void Play(bool withChildren = true) => m_PlayTime = Time.time;
-        public void Stop(bool withChildren = true) => m_PlayTime = float.NegativeInfinity;
+        /// <summary>Draws nothing, so playing has no effect here.</summary>
+        public void Play(bool withChildren = true) { }
 
         public struct MinMaxGradient
         {
@@ -324,7 +303,6 @@ namespace UnityEngine
             readonly ParticleSystem theSystem;
             internal MainModule(ParticleSystem system) { theSystem = system; }
             public float duration { get => theSystem.m_Duration; set => theSystem.m_Duration = value; }
-            public bool loop { get => theSystem.m_Loop; set => theSystem.m_Loop = value; }
             public MinMaxGradient startColor { get => theSystem.m_StartColor; set => theSystem.m_StartColor = value.color; }
         }
 
@@ -344,7 +322,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         [NonSerialized] bool m_Playing;
-        public bool isPlaying => m_Playing && !mute;
 
         public void Play()
         {

@@ -16,9 +16,6 @@ namespace UnityEngine
             (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Cloner.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Cloner.Clone(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
 
         /// <summary>Takes effect at the end of the frame (or after t seconds).</summary>
         public static void Destroy(Object obj, float t = 0f)
@@ -206,11 +203,9 @@ namespace UnityEngine
     /// a scene that is never loaded, so they never run.</summary>
     internal sealed class SceneData
     {
-        static int theNextHandle;
         internal static readonly List<SceneData> s_All = new List<SceneData>();
         public readonly List<GameObject> roots = new List<GameObject>();
         public readonly string name;
-        public readonly int handle = ++theNextHandle;
         public bool loaded;
 
         SceneData(string name, bool loaded) { this.name = name; this.loaded = loaded; }

@@ -176,9 +176,9 @@ namespace UnityEngine
         public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-    public enum SystemLanguage { English = 10, Dutch = 6, French = 14, German = 15, Spanish = 34, Unknown = 43 }
+    public enum SystemLanguage { English = 10 }
 
     public static class Application
     {
@@ -235,12 +235,11 @@ namespace UnityEngine
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, Mouse0 = 323 }
+    public enum KeyCode { Escape = 27, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306 }
 
     /// <summary>Input for one frame, fed by the host: touches and keys. Touch 0 also drives the
     /// mouse, as Unity simulates the mouse from touches on a device.</summary>
@@ -254,7 +253,6 @@ namespace UnityEngine
         static readonly List<KeyCode> theNextKeysDown = new List<KeyCode>();
 
         public static int touchCount => theTouches.Length;
-        public static Touch[] touches => (Touch[])theTouches.Clone();
         public static Touch GetTouch(int index) => theTouches[index];
 
         public static Vector3 mousePosition { get; private set; }

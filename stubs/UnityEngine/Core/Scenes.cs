@@ -10,7 +10,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     public class TextAsset : Object
@@ -18,7 +17,6 @@ namespace UnityEngine
         public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; private set; } = "";
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 
     public static class Resources
@@ -63,7 +61,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Additive }
 
     public struct Scene
     {
@@ -71,8 +69,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_Data = data; }
 
         public bool IsValid() => m_Data != null && SceneData.s_All.Contains(m_Data);
-        public string name => m_Data?.name;
-        public int handle => m_Data?.handle ?? 0;
         public GameObject[] GetRootGameObjects() => m_Data?.roots.Where(g => !g.m_Destroyed).ToArray() ?? new GameObject[0];
     }
 

@@ -2,7 +2,6 @@
 // the first/last value outside the keys and interpolates between two keys with a cubic Hermite spline
 // from the left key's outTangent and the right key's inTangent (an infinite tangent means a step).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -14,8 +13,6 @@ namespace UnityEngine
         [SerializeField] float m_Value;
         [SerializeField] float m_InTangent;
         [SerializeField] float m_OutTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
@@ -35,45 +32,10 @@ namespace UnityEngine
 
         public AnimationCurve() { }
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        /// <summary>A copy of the keys; setting takes a copy and sorts it by time.</summary>
-        public Keyframe[] keys
+        /// <summary>Takes a copy of the keys, sorted by time.</summary>
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get => (Keyframe[])m_Keys.Clone();
-            set
-            {
-                m_Keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); // stable
-            }
-        }
-
-        public int length => m_Keys.Length;
-
-        /// <summary>Inserts the key in time order and returns its index; -1 when a key already has that time.</summary>
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Length && m_Keys[i].time < key.time) i++;
-            if (i < m_Keys.Length && m_Keys[i].time == key.time) return -1;
-            var list = new List<Keyframe>(m_Keys);
-            list.Insert(i, key);
-            m_Keys = list.ToArray();
-            return i;
-        }
-
-        /// <summary>Adds a key with a smooth tangent (the slope between its neighbours).</summary>
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index < 0) return index;
-            int prev = index - 1, next = index + 1;
-            float slope = 0f;
-            if (prev >= 0 && next < m_Keys.Length) slope = (m_Keys[next].value - m_Keys[prev].value) / (m_Keys[next].time - m_Keys[prev].time);
-            else if (prev >= 0) slope = (value - m_Keys[prev].value) / (time - m_Keys[prev].time);
-            else if (next < m_Keys.Length) slope = (m_Keys[next].value - value) / (m_Keys[next].time - time);
-            m_Keys[index].inTangent = slope;
-            m_Keys[index].outTangent = slope;
-            return index;
+            m_Keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); // stable
         }
 
         public float Evaluate(float time)
@@ -92,18 +54,8 @@ namespace UnityEngine
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
         }
 
-        /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, slope, slope), new Keyframe(timeEnd, valueEnd, slope, slope));
-        }
-
         /// <summary>An S-curve from (timeStart, valueStart) to (timeEnd, valueEnd) with flat ends.</summary>
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
     }
 }

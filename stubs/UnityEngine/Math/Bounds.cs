@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Bounds: axis-aligned box kept as centre and extents (half size). Setting min
-// or max keeps the other corner (SetMinMax); Contains includes the faces; IntersectRay uses slabs.
+// or max keeps the other corner (SetMinMax); IntersectRay uses slabs.
 using System;
 
 namespace UnityEngine
@@ -40,27 +40,6 @@ namespace UnityEngine
         }
 
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.m_Center - bounds.m_Extents);
-            Encapsulate(bounds.m_Center + bounds.m_Extents);
-        }
-
-        /// <summary>Grows the size by amount along each axis (extents by half of it).</summary>
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
 
         /// <summary>
         /// True when the ray (forward from its origin) meets the box; distance is the distance along the ray

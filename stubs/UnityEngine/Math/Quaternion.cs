@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Quaternion: rotations in Unity's left-handed space. Euler angles are in
-// degrees and applied Z first, then X, then Y (Euler(x, y, z) == AngleAxis(y, up) * AngleAxis(x, right)
-// * AngleAxis(z, forward)); q1 * q2 applies q2 first; == compares by dot product as Unity does.
+// Stand-in for UnityEngine.Quaternion: rotations in Unity's left-handed space, angles in degrees;
+// q1 * q2 applies q2 first.
 using System;
 
 namespace UnityEngine
@@ -26,50 +25,6 @@ namespace UnityEngine
             double half = angle * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(half);
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-        }
-
-        public static Quaternion Euler(float x, float y, float z) =>
-            AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-        /// <summary>Angles in degrees, each in [0, 360); X is the pitch in [-90, 90] mapped into that range.</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = normalized;
-                float m12 = 2f * (q.y * q.z - q.w * q.x);
-                float m02 = 2f * (q.x * q.z + q.w * q.y);
-                float m22 = 1f - 2f * (q.x * q.x + q.y * q.y);
-                float m10 = 2f * (q.x * q.y + q.w * q.z);
-                float m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
-                float m20 = 2f * (q.x * q.z - q.w * q.y);
-                float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
-                float ex, ey, ez;
-                float sx = Mathf.Clamp(-m12, -1f, 1f);
-                ex = (float)Math.Asin(sx);
-                if (Math.Abs(sx) < 0.9999995f)
-                {
-                    ey = (float)Math.Atan2(m02, m22);
-                    ez = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Gimbal lock: Z and Y turn about the same axis; put it all into Y.
-                    ey = (float)Math.Atan2(-m20, m00);
-                    ez = 0f;
-                }
-                return new Vector3(Wrap360(ex * Mathf.Rad2Deg), Wrap360(ey * Mathf.Rad2Deg), Wrap360(ez * Mathf.Rad2Deg));
-            }
-            set { this = Euler(value); }
-        }
-
-        static float Wrap360(float a)
-        {
-            a %= 360f;
-            if (a < 0f) a += 360f;
-            return a >= 360f ? 0f : a;
         }
 
         /// <summary>Rotation whose forward (+Z) points along forward and whose up lies in the plane of forward and upwards.</summary>
@@ -142,13 +97,6 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-        /// <summary>Angle in degrees (0..180) between two rotations.</summary>
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
         public Quaternion normalized
         {
             get
@@ -158,18 +106,6 @@ namespace UnityEngine
                 return new Quaternion(x / m, y / m, z / m, w / m);
             }
         }
-
-
-        /// <summary>Linear interpolation along the shorter arc, t clamped to [0, 1], result normalized.</summary>
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return LerpRaw(a, b, t);
-        }
-
-        static Quaternion LerpRaw(Quaternion a, Quaternion b, float t) =>
-            new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -188,9 +124,6 @@ namespace UnityEngine
                 v.y + q.w * ty + (q.z * tx - q.x * tz),
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - kEpsilon;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);

@@ -33,34 +33,27 @@ namespace UnityEngine.EventSystems
         public float distance { get; set; }
         public int depth { get; set; }
         public int sortingOrder { get; set; }
-        public Vector2 screenPosition { get; set; }
     }
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
-        public EventSystem currentInputModule { get; }
+        public BaseEventData(EventSystem eventSystem) { }
         public bool used { get; private set; }
         public void Use() => used = true;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
         public bool dragging { get; set; }
-        public InputButton button { get; set; }
         public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
     }
 
@@ -123,10 +116,9 @@ namespace UnityEngine.EventSystems
         {
             if (touch.phase == TouchPhase.Began)
             {
-                var data = new PointerEventData(this) { pointerId = touch.fingerId, position = touch.position, pressPosition = touch.position, eligibleForClick = true };
+                var data = new PointerEventData(this) { position = touch.position, pressPosition = touch.position, eligibleForClick = true };
                 var hit = TopHit(data);
                 data.pointerCurrentRaycast = data.pointerPressRaycast = hit;
-                data.pointerEnter = hit.gameObject;
                 var down = ExecuteEvents.GetEventHandler<IPointerDownHandler>(hit.gameObject);
                 ExecuteEvents.Execute<IPointerDownHandler>(down, h => h.OnPointerDown(data));
                 data.pointerPress = down ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit.gameObject);

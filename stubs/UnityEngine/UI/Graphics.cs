@@ -105,7 +105,7 @@ namespace UnityEngine.UI
             depth++;
             var g = t.GetComponent<Graphic>();
             if (g != null && g.enabled && g.raycastTarget && g.ScreenRect.Contains(point))
-                hits.Add(new RaycastResult { gameObject = t.gameObject, module = this, depth = depth, sortingOrder = order, screenPosition = point });
+                hits.Add(new RaycastResult { gameObject = t.gameObject, module = this, depth = depth, sortingOrder = order });
             foreach (Transform child in t) Collect(child, order, point, hits, ref depth);
         }
     }
