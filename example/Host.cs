@@ -66,6 +66,7 @@ namespace Example
                 case "key": Key(a[0]); break;
                 case "pause": Engine.SetPaused(true); Frames(1); break;
                 case "resume": Engine.SetPaused(false); Frames(1); break;
+                case "lowmemory": Engine.RaiseLowMemory(); Frames(1); break;
                 case "screen": ScreenPrinter.Print(); break;
                 case "quit": Quit = true; break;
                 default: Engine.Report("host", "unknown command " + command); break;

@@ -36,7 +36,7 @@ namespace Tests
             using (var app = Start())
             {
                 AnswerQuestion(app);
-                Assert.Equal("cat1 cat2 promo cat3 cat3_1 cat3_2 cat4 cat4_1 cat4_2 cat5 cat6 cat6_1 cat7 cat7_1 cat8 cat8_1 "
+                Assert.Equal("cat1 cat2 cat3 cat3_1 cat3_2 promo cat4 cat4_1 cat4_2 cat5 cat6 cat6_1 cat7 cat7_1 cat8 cat8_1 "
                     + "cat9 cat9_1 cat10 cat10_1 cat11 cat11_1 cat12", SectionNames());
                 Assert.Equal(new[] { "cat1_001", "cat1_002", "cat1_003" }, Row("cat1").Cast<Transform>().Select(t => t.name));
                 Assert.Equal(8, Row("cat3").childCount);
@@ -48,21 +48,10 @@ namespace Tests
                 Assert.Equal(0f, Row("cat2").anchoredPosition.x);
 
                 var cat3 = Row("cat3");
-                app.Run("drag 1000 513 50 513", "frames 10");
+                app.Run("drag 1000 1033 50 1033", "frames 10");
                 Assert.True(cat3.anchoredPosition.x < -500f);
                 Assert.False(Box("cat3_018").IsVisible);
                 Assert.True(Box("cat3_008").IsVisible);
-            }
-        }
-
-        [Fact]
-        public void AShortRowStaysAtItsStartAfterAHorizontalDrag()
-        {
-            using (var app = Start())
-            {
-                AnswerQuestion(app);
-                app.Run("drag 700 1503 400 1503", "frames 10");
-                Assert.Equal(0f, Row("cat1").anchoredPosition.x);
             }
         }
 

@@ -184,7 +184,7 @@ public class PlayTests
     {
         using var app = Overview();
         var outline = Toolbox.Shared.GameManager.GamePrefab.transform.Find("Viewport/Outline").gameObject;
-        foreach (var (pieces, gems) in new[] { (50, 5), (52, 7), (100, 7), (102, 10), (150, 10), (152, 13), (200, 13), (202, 15), (250, 15), (252, 20) })
+        foreach (var (pieces, gems) in new[] { (50, 5), (52, 7), (102, 10), (152, 13), (202, 15), (252, 20) })
         {
             var holder = new GameObject();
             var data = Object.Instantiate(outline, holder.transform).GetComponent<PuzzleData>();

@@ -36,6 +36,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TheNewestPopupTakesTapsAndTheBackKeyFirst()
+        {
+            using (var app = StoreTests.Overview())
+            {
+                app.Run("click FooterContent/ShopButton", "wait 1", "click MonthlyButton", "wait 1");
+                app.Run("click ShopPopup/Canvas/Content/CloseButton", "wait 1");
+                Assert.Equal("AlertPopup", Util.GetTopNotification().name);
+                app.Run("key escape", "wait 1");
+                Assert.Equal("ShopPopup", Util.GetTopNotification().name);
+                app.Run("key escape", "wait 1");
+                Assert.Null(Util.GetTopNotification());
+            }
+        }
+
+        [Fact]
         public void HintBubbleClosesOnATapAndCallsBack()
         {
             using (var app = StoreTests.Overview())

@@ -104,13 +104,13 @@ namespace Tests
                 cache.Unref("c");
                 cache.Unref("c");
                 cache.Ref("c");
-                Engine.RaiseLowMemory();
+                app.Run("lowmemory");
                 Assert.Null(cache.Get("a"));
                 Assert.Same(b, cache.Get("b"));
                 Assert.Same(c, cache.Get("c"));
 
                 cache.Unref("b");
-                Engine.RaiseLowMemory();
+                app.Run("lowmemory");
                 Assert.Null(cache.Get("b"));
             }
         }

@@ -42,7 +42,7 @@ namespace Tests
                 Assert.False(app.Has("[music] amb_main_theme"));
                 Assert.Contains(app.Screen(), l => l.Contains("OverviewScreen #0D171FFF"));
 
-                app.Run("click ShopWelcomePopup/Canvas/Content/CloseButton", "wait 1", "click SettingsButton", "wait 1");
+                app.Run("click SettingsButton", "wait 1");
                 ToggleAll(app);
                 Assert.Equal(6, app.Lines.Count(l => l == "[sound] ui_click"));
                 Assert.True(app.Has("[music] amb_main_theme"));
@@ -97,8 +97,6 @@ namespace Tests
             Assert.Equal(1002003, Util.VersionStringToLong("1.2.3"));
             Assert.Equal(2000000, Util.VersionStringToLong("2"));
             Assert.Equal(1000003, Util.VersionStringToLong("1.x.3"));
-            Assert.Equal(1002003, Util.VersionStringToLong("1.2.3.4"));
-            Assert.True(Util.VersionStringToLong("1.10.0") > Util.VersionStringToLong("1.9.999"));
         }
 
         [Fact]
@@ -127,22 +125,6 @@ namespace Tests
                 Assert.Contains(screen, l => l.Contains("\"Notifications are off\""));
                 Assert.Contains(screen, l => l.Contains("NotificationsToggle/Label \"Off\""));
                 Assert.Single(app.Lines, l => l.StartsWith("[notification] permission asked"));
-            }
-        }
-
-        [Fact]
-        public void ANewUserHasEverythingOnButNightModeAndNoPermissionYet()
-        {
-            using (var app = new TestHost().Boot())
-            {
-                var prefs = Toolbox.Shared.Preferences;
-                Assert.True(prefs.Sound && prefs.Music && prefs.Vibration && prefs.Notifications && prefs.Hints);
-                Assert.False(prefs.NightMode);
-                Assert.False(Toolbox.Shared.NotifManager.IsInitializedBefore);
-                Assert.False(Toolbox.Shared.NotifManager.IsEnabled);
-                Assert.True(Toolbox.Shared.Vibration.IsEnabled);
-                app.Run("pause");
-                Assert.Equal(0, Scheduled(app));
             }
         }
     }

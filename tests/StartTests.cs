@@ -10,7 +10,7 @@ namespace Tests
     public class StartTests
     {
         [Fact]
-        public void FirstStartOpensTheTutorialAndALaterStartTheOverview()
+        public void ANewUserGetsTheTutorialUntilLeavingItAndALaterStartTheOverview()
         {
             using (var app = new TestHost().Boot())
             {
@@ -19,14 +19,21 @@ namespace Tests
                 Assert.Equal(1, EzPrefs.Load(0, "AppBootAmount"));
                 var id = Settings.AppInstanceId;
 
-                // A second start on the same data goes to the overview, though the tutorial was left.
-                app.Restart(120);
+                // Quit during the tutorial: the next start opens it again.
+                app.Restart();
                 Assert.Equal(2, EzPrefs.Load(0, "AppBootAmount"));
                 Assert.Equal(id, Settings.AppInstanceId);
+                Assert.NotNull(GameObject.Find("TutorialGame(Clone)"));
+
+                // Leaving it pays the start gems; the next start goes to the overview.
+                app.Run("click CloseButton", "wait 3");
+                Assert.Equal(25, Toolbox.Shared.User.Gems);
+                app.Restart(120);
                 Assert.Null(GameObject.Find("TutorialGame(Clone)"));
+                Assert.Equal(25, Toolbox.Shared.User.Gems);
                 var titles = app.Screen().Where(l => l.Contains("Banner/Title")).ToList();
                 Assert.Contains(titles, l => l.Contains("\"New\""));
-                Assert.True(app.Has("[fsm] UI: Built -> Promo"));
+                Assert.True(app.Has("[fsm] UI: ShowSubPromoAll -> PromoAll"));
             }
         }
     }

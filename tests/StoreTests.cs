@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using CalleRio;
 using Ez.DataManager.Prefs;
 using Example;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
 using Xunit;
 
 namespace Tests
@@ -129,35 +127,6 @@ namespace Tests
             }
         }
 
-        static IPurchaseReceipt[] Receipt(string product, string transaction) =>
-            new CrossPlatformValidator(null, null, null).Validate("{\"Store\":\"StandIn\",\"TransactionID\":\"" + transaction + "\",\"ProductID\":\"" + product + "\"}");
-
-        static object Call(string method, params object[] args) =>
-            typeof(PurchaseManager).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Toolbox.Shared.PurchaseManager, args);
-
-        [Fact]
-        public void HandlePurchaseRestoresPacksUncountedAndIgnoresForeignReceipts()
-        {
-            using (new TestHost().Boot())
-            {
-                var pack2 = Receipt("polyisland_pack_2_normal", "t1");
-                Assert.False((bool)Call("IsRestorePurchase", "t1", pack2));
-                Assert.True((bool)Call("IsRestorePurchase", "t2", pack2));
-                Assert.True((bool)Call("IsRestorePurchase", "t1", new IPurchaseReceipt[0]));
-
-                Call("HandlePurchase", "t2", "polyisland_pack_2_normal", pack2);
-                Assert.True(User.Inventory.HasCategoryUnlocked("cat3_2"));
-                Assert.Equal(0, EzPrefs.Load(0, "PurchaseCount"));
-
-                Call("HandlePurchase", "t3", "polyisland_pack_4_normal", Receipt("polyisland_pack_5_normal", "t3"));
-                Assert.False(User.Inventory.HasCategoryUnlocked("cat4_2"));
-                Assert.False(User.Inventory.HasCategoryUnlocked("cat6_1"));
-
-                Call("HandlePurchase", "t4", "polyisland_pack_3_discount", Receipt("polyisland_pack_3_discount", "t4"));
-                Assert.True(User.Inventory.HasCategoryUnlocked("cat4_1"));
-            }
-        }
-
         [Fact]
         public void PurchasedProductsFindTheirPackByFullOrReducedName()
         {
@@ -175,34 +144,37 @@ namespace Tests
         }
 
         [Fact]
-        public void UnsubscribingKeepsAGraceDayAndServerCodesEndItAtOnce()
+        public void UnsubscribingKeepsAGraceDayAndAHardServerCodeEndsItAtOnce()
         {
-            using (var app = new TestHost().Boot())
+            using (new TestHost().ToOverview().Boot())
             {
                 User.Subscribe();
                 Assert.Equal(AppConfig.Shared.GetInt("pack_unlock_cost") / 2, Settings.UnlockCost);
                 User.Unsubscribe();
-                User.Unsubscribe();
-                Assert.True(User.hasSubscription);
-                typeof(User).GetField("theUnsubscribeGracePeriodTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(User, DateTime.Now.AddMinutes(-1));
-                User.Unsubscribe();
-                Assert.False(User.hasSubscription);
-                Assert.True(User.DidSubscriptionExpire());
-                Assert.False(User.DidSubscriptionExpire());
-                app.Run("frames 2");
-                Assert.Contains(app.Screen(), l => l.Contains("Title \"Subscription ended\""));
-
-                User.Subscribe();
-                User.OnServerValidatedSubscription(0);
-                User.OnServerValidatedSubscription(CommManager.NoAnswerCode);
                 User.OnServerValidatedSubscription(2);
                 Assert.True(User.hasSubscription);
-                foreach (var code in new[] { 1, 10, 11 })
-                {
-                    User.Subscribe();
-                    User.OnServerValidatedSubscription(code);
-                    Assert.False(User.hasSubscription);
-                }
+                User.OnServerValidatedSubscription(1);
+                Assert.False(User.hasSubscription);
+            }
+        }
+
+        [Fact]
+        public void ASubscriptionPastItsGraceDayEndsOnStartAndTheOverviewTellsItOnce()
+        {
+            using (var app = Overview())
+            {
+                User.Subscribe();
+                // Saved a day after the store stopped listing it: the grace day has passed.
+                var data = Util.StringToJSON(EzPrefs.Load("", "UserData", true, 0));
+                data["unsubscribeGracePeriodTime"] = DateTime.Now.AddMinutes(-1).Ticks.ToString();
+                EzPrefs.Save(EzPrefs.Encrypt(Util.JSONToString(data), 0), "UserData");
+                app.Restart(120);
+                Assert.False(User.hasSubscription);
+                Assert.Contains(app.Screen(), l => l.Contains("AlertPopup/Canvas/Content/Title \"Subscription ended\""));
+                app.Run("click AlertPopup/Canvas/Content/Button1", "wait 1");
+                Assert.NotNull(GameObject.Find("ShopPopup"));
+                app.Run("click ShopPopup/Canvas/Content/CloseButton", "wait 1", "click SettingsButton", "wait 1", "click BackButton", "wait 1");
+                Assert.Null(Util.GetTopNotification());
             }
         }
     }

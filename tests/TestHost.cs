@@ -118,11 +118,16 @@ namespace Tests
         }
 
         /// <summary>Before Boot: a user past the tutorial and the notification question, with the
-        /// preview cache warmed up (the welcome promo may still show on a start).</summary>
+        /// preview cache warmed up and the welcome promo turned off by the remote config.</summary>
         public TestHost ToOverview()
         {
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllText(Path.Combine(DataDir, "remote_config.json"), "{\"suppress_active_sub_promo\": true}");
             EzPrefs.Save(1, "AppBootAmount");
             EzPrefs.Save(true, "AppTutorialCompleted");
+            // The user saved on the first start, as User.Store writes it: no gems, no subscription.
+            EzPrefs.Save(EzPrefs.Encrypt("{\"walletGems\":0,\"lastPurchaseTime\":\"0\",\"hasSubscriptionFlag\":false,"
+                + "\"subscriptionStartTime\":\"0\",\"lastServerValidationTime\":\"0\",\"unsubscribeGracePeriodTime\":\"0\"}", 0), "UserData");
             EzPrefs.Save(true, "PreviewCacheWarmedUp");
             EzPrefs.Save(1, "SubPromoAmount");
             PlayerPrefs.SetInt("AndroidNotificationPermission", 1);

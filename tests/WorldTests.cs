@@ -22,12 +22,6 @@ namespace Tests
             return app;
         }
 
-        static void Restart(TestHost app)
-        {
-            app.Restart();
-            app.Run("click ShopWelcomePopup/Canvas/Content/CloseButton", "wait 1");
-        }
-
         static void Open(TestHost app, int world) =>
             app.Run("click CreationButton", "wait 1", "click World" + world + "/EnterButton", "wait 3");
 
@@ -59,7 +53,7 @@ namespace Tests
 
                 app.Run("click World(Clone)/WorldCanvas/TopBar/BackButton", "wait 1");
                 Assert.Null(GameObject.Find("Island_1"));
-                Restart(app);
+                app.Restart();
                 Open(app, 1);
                 Assert.Equal(0, Count<WorldPlacement>());
                 Assert.Equal(3, Count<IslandPlacement>());
@@ -203,7 +197,7 @@ namespace Tests
                 Assert.False(World(0).IsLocked);
 
                 Inventory.AddCompletedWorld(0);
-                Restart(app);
+                app.Restart();
                 Open(app, 2);
                 Assert.NotNull(Object.FindObjectOfType<World>());
                 Assert.NotNull(GameObject.Find("Island_2"));
@@ -216,7 +210,7 @@ namespace Tests
             using (var app = Start())
             {
                 Inventory.AddCompletedWorld(0);
-                Restart(app);
+                app.Restart();
                 Open(app, 2);
                 app.Run("tap 540 1000", "wait 1");
                 var locked = Object.FindObjectsOfType<WorldPlacement>().Single(p => p.LockIcon.activeSelf);

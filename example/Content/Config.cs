@@ -32,7 +32,8 @@ namespace Example
         {
             var config = ScriptableObject.CreateInstance<PuzzleConfigData>();
             config.name = "PuzzleConfig";
-            config.SubscriptionOfferPosition = 2;
+            // After cat3, so its first craft box and the hint below it are on the first screen.
+            config.SubscriptionOfferPosition = 3;
             config.TutorialModel = Model("tutorial", 3, 2, 0);
 
             for (int c = 1; c <= 12; c++)
@@ -69,9 +70,11 @@ namespace Example
             }
 
             // Two islands of craft puzzles from cat3; cat3_018 gets the one-time drawing hint. The
-            // second island's last puzzle is in the cat3_1 pack, so it is locked until bought.
+            // first island's last puzzle needs a video, the second island's last puzzle is in the
+            // cat3_1 pack, so both are locked until unlocked.
             var craft = new List<PuzzleProperties>(config.Categories[2].Puzzles);
             craft[0].GameId = "cat3_018";
+            Unlock(craft[2], PuzzleUnlockType.Video, 1, null);
             craft[5] = config.Categories[2].SubCategories[0].Puzzles[0];
             var placements = new[] { WorldPlacementType.Ground, WorldPlacementType.Air, WorldPlacementType.Water };
             for (int w = 0; w < 2; w++)

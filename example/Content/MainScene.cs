@@ -97,8 +97,8 @@ namespace Example
             return graph;
         }
 
-        /// <summary>The app's screens: first start loads the tutorial, later starts warm the preview
-        /// cache and build the overview, then offer the welcome promo and ask for notifications.
+        /// <summary>The app's screens: a new user's start loads the tutorial, later starts warm the
+        /// preview cache and build the overview, then offer the welcome promo and ask for notifications.
         /// Games, worlds and settings open from the overview and go back to it.</summary>
         static FsmTemplate UiGraph(OverviewScreen overview, CreationScreen creation, SettingsContent settings)
         {
@@ -113,8 +113,8 @@ namespace Example
                 settings.Show(screen == settings.Root);
             }
 
-            // Only the first start of a new data folder plays the tutorial.
-            g.State("Start", f => f.SendEvent(Settings.BootAmount == 1 ? "Tutorial" : "Overview"))
+            // A new user, who has not left the tutorial yet, plays it.
+            g.State("Start", f => f.SendEvent(tb().User.IsNewUser ? "Tutorial" : "Overview"))
                 .On("Tutorial", "LoadTutorial").On("Overview", "Warmup");
             g.State("LoadTutorial", f => { ShowOnly(null); tb().GameManager.LoadTutorial(f); })
                 .On("OK", "Game").On("NOK", "Warmup");
@@ -147,6 +147,7 @@ namespace Example
                 PlayMakerFSM.BroadcastEvent("GemsUpdate");
                 overview.Overview.ShowTutorialMessage();
                 tb().AskForUserReviewAfterSomeTime();
+                tb().User.DidSubscriptionExpire();
             }).On("BackButton", "Quit").On("OpenCreation", "Creation").On("OpenSettings", "Settings").On("OpenShop", "Shop");
             g.State("Quit", f => { tb().ApplicationQuitOrClose(); f.SendEvent("Back"); }).On("Back", "Overview");
             g.State("Shop", f => ShowPopup(f, "ShopPopup")).On("Closed", "Overview");

@@ -46,6 +46,7 @@ namespace Example
             canvas.overrideSorting = true;
             canvas.sortingOrder = 100;
             canvasRect.gameObject.AddComponent<GraphicRaycaster>();
+            root.gameObject.AddComponent<PopupOrder>();
             Ui.Stretch(canvasRect, "Dim").Image(Colors.Dim);
             var panel = Ui.Rect(canvasRect, "Content", 0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 900f, height);
             panel.Image(Colors.Panel);
@@ -65,6 +66,20 @@ namespace Example
             });
             var fsm = root.gameObject.Fsm(name, graph);
             return new Parts { Root = root.gameObject, Panel = panel, Fsm = fsm };
+        }
+
+        /// <summary>Sorts a shown popup above the popups already open, so the newest is on top.</summary>
+        sealed class PopupOrder : MonoBehaviour
+        {
+            void Awake()
+            {
+                var canvas = transform.Find("Canvas").GetComponent<Canvas>();
+                foreach (var other in Util.GetNotifications())
+                {
+                    var below = other == gameObject ? null : other.transform.Find("Canvas")?.GetComponent<Canvas>();
+                    if (below != null) canvas.sortingOrder = Mathf.Max(canvas.sortingOrder, below.sortingOrder + 1);
+                }
+            }
         }
 
         static TextMeshProUGUI Text(RectTransform panel, string name, float y, float h, float size = 40f, string key = "") =>
