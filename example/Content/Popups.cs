@@ -73,12 +73,11 @@ namespace Example
         {
             void Awake()
             {
+                // This popup is listed last, so on a tie the game's own pick is the older popup.
+                var top = Util.GetTopNotification();
+                if (top == transform) return;
                 var canvas = transform.Find("Canvas").GetComponent<Canvas>();
-                foreach (var other in Util.GetNotifications())
-                {
-                    var below = other == gameObject ? null : other.transform.Find("Canvas")?.GetComponent<Canvas>();
-                    if (below != null) canvas.sortingOrder = Mathf.Max(canvas.sortingOrder, below.sortingOrder + 1);
-                }
+                canvas.sortingOrder = Mathf.Max(canvas.sortingOrder, top.Find("Canvas").GetComponent<Canvas>().sortingOrder + 1);
             }
         }
 
