@@ -216,7 +216,7 @@ public class ArtDrawer : MonoBehaviour, IInteractable, IArtDrawer, IArtDrawerLoc
             if (drawerWidth > canvasWidth)
             {
                 float newPos = canvasWidth / 2 - drawerWidth / 2;
-                List.anchoredPosition += Vector2.right * newPos;
+                List.anchoredPosition = new Vector2(newPos, List.anchoredPosition.y);
             }
         });
     }
@@ -234,7 +234,7 @@ public class ArtDrawer : MonoBehaviour, IInteractable, IArtDrawer, IArtDrawerLoc
                     // Shifts the list so the centre of the matching placement lands on the canvas
                     // centre.
                     float newPos = (-placementRect.anchoredPosition.x) - placementRect.rect.width/2 + Extensions.CanvasWidth(GetComponentInParent<CanvasScaler>()) / 2;
-                    List.anchoredPosition += Vector2.right * newPos;
+                    List.anchoredPosition = new Vector2(newPos, List.anchoredPosition.y);
                     if (!placement.IsCompleted)
                     {
                         break; // Let's not show the tutorial if the puzzle is not completed

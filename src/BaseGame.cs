@@ -164,9 +164,8 @@ namespace CalleRio
 					this.transform.Find("UI").gameObject.GetComponent<Animator>().Play("GameUIShowFeedback", -1, 0.0f);
 					if (feedbackKey != null) Singleton<Toolbox>.Shared.Audio.PlaySound(feedbackKey);
 				}
-				// Fires once when progress first rises above zero; the cast truncates, so 0.5%
-				// still counts as zero.
-				if ((int)thePreviousPercentageCompleted == 0 && this.theData.PercentageCompleted > 0.0f)
+				// Fires once when progress first rises above zero.
+				if (thePreviousPercentageCompleted == 0.0f && this.theData.PercentageCompleted > 0.0f)
 				{
 					Singleton<Toolbox>.Shared.FirebaseManager.Analytics.FirstPiecePlaced(this.theData.GameId);
 				}

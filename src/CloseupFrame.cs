@@ -42,8 +42,8 @@ namespace CalleRio
             Rect frameRect = new Rect(x, y, hh, Height);
             Rect camRect = new Rect(x + bs, y + marginY, hh - bs * 2, Height - marginY * 2);
 
-            // Start at zero size so the DORect tweens grow the frame out.
-            UICam.rect = new Rect((x + hh) / 2, (y + Height) / 2, 0, 0);
+            // Start at zero size in the frame's centre so the DORect tweens grow the frame out.
+            UICam.rect = new Rect(x + hh / 2, y + Height / 2, 0, 0);
             Cam.rect = UICam.rect;
 
             UICam.DORect(frameRect, 0.4f).SetEase(Ease.OutQuad);

@@ -142,7 +142,7 @@ namespace CalleRio
         {
             if (animated)
             {
-                this.MoveToPosition(pos);
+                this.MoveToPosition(pos, delay);
             }
             else
             {
@@ -168,7 +168,9 @@ namespace CalleRio
 
         protected virtual void OnDestroy()
         {
-            this.GetComponent<RectTransform>().DOKill();
+            // Completing a running return tween clears the drag flag, so a release already
+            // reported is not reported again.
+            this.GetComponent<RectTransform>().DOKill(true);
             InputManager.Instance?.UnregisterInteractable(this);
 
             // An element destroyed mid-drag still reports the drag end to its owner.

@@ -35,9 +35,10 @@ namespace CalleRio
             thePath.DisableInteraction();
 
             theDirection = Direction.Forward;
-            // Starts the clock from the path's current position, so the flight resumes where the
-            // camera is.
-            theTime = thePath.PathPosition * Duration;
+            // Starts the clock where PositionByTime gives the path's current position, so the
+            // flight resumes where the camera is.
+            float position = thePath.PathPosition;
+            theTime = (position < 0.5f ? Mathf.Sqrt(position / 2f) : 1f - Mathf.Sqrt((1f - position) / 2f)) * Duration;
         }
 
         public void Initialize(GameObject closeupFramePrefab, IslandNavigation islandNavigation)

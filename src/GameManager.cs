@@ -127,11 +127,13 @@ namespace CalleRio
         {
             PuzzleProperties props = CurrentGameProperties;
 
-            // ExitGame clears the current properties, so they are kept here first to reload the
-            // same puzzle.
+            // ExitGame clears the current properties and the tutorial flag, so they are kept here
+            // first to reload the same puzzle with the same prefab.
+            bool tutorial = IsTutorial;
             ExitGame();
 
             NextGameProperties = props;
+            IsTutorial = tutorial;
 
             LoadGame(sender);
         }

@@ -10,8 +10,8 @@ namespace CalleRio
 {
     /// <summary>
     /// Static registry of hint bubbles. Each shown bubble is tracked in theBoxes until it starts
-    /// closing, so IsShowing drops to false as soon as the close animation begins, not when the
-    /// object is destroyed.
+    /// closing or is destroyed, so IsShowing drops to false as soon as the close animation begins,
+    /// and a bubble destroyed with its canvas leaves the list too.
     /// </summary>
     public static class InfoText
     {
@@ -240,6 +240,12 @@ namespace CalleRio
                 theTransform.DOScaleY(0f, 0.3f)
                             .SetEase(Ease.InBack);
             }
+        }
+
+        private void OnDestroy()
+        {
+            theIsClosing = true;
+            InfoText.Hide(this);
         }
 
         private void OnAnimInComplete()

@@ -244,7 +244,9 @@ public class InputManager : MonoBehaviour
     private void OnApplicationFocus(bool focus)
     {
         if (!focus) {
-            // Dispatches the touches still buffered from the last handled frame.
+            // Dispatches the touches still buffered from the last handled frame as canceled, so
+            // their states end their gestures and give up their finger ids.
+            for (int i = 0; i < theTouchCount; i++) theTouches[i].phase = TouchPhase.Canceled;
             HandleTouches();
         }
     }
@@ -256,6 +258,7 @@ public class InputManager : MonoBehaviour
     private void OnApplicationPause(bool pause)
     {
         if (pause) {
+            for (int i = 0; i < theTouchCount; i++) theTouches[i].phase = TouchPhase.Canceled;
             HandleTouches();
         }
     }

@@ -59,9 +59,8 @@ namespace CalleRio
         public RectTransform[] BannerOffsetTargets;
 
         /// <summary>
-        /// Shifts the safe area up by SafeAreaBottomPixels and then shrinks its height by the top
-        /// pixels minus the bottom pixels, so the top edge moves down by SafeAreaTopPixels in
-        /// total.
+        /// Shifts the safe area up by SafeAreaBottomPixels and then shrinks its height by both, so
+        /// the top edge moves down by SafeAreaTopPixels in total.
         /// </summary>
         private Rect SafeArea
         {
@@ -69,7 +68,7 @@ namespace CalleRio
             {
                 Rect safeArea = GlobalSafeArea;
                 safeArea.y += SafeAreaBottomPixels;
-                safeArea.height -= (SafeAreaTopPixels - SafeAreaBottomPixels);
+                safeArea.height -= (SafeAreaTopPixels + SafeAreaBottomPixels);
                 return safeArea;
             }
         }

@@ -18,8 +18,8 @@ namespace CalleRio
             {
                 if (null == instance)
                 {
-                    // Takes the first T found in the scene, which need not be this component.
-                    instance = (T) FindObjectOfType(typeof(T));
+                    // The first instance to wake is the one that stays.
+                    instance = this as T;
                     // DontDestroyOnLoad only works on root objects, so children stay with their
                     // scene.
                     if (gameObject.transform.parent == null)

@@ -52,6 +52,14 @@ namespace Tests
                 Assert.True(cat3.anchoredPosition.x < -500f);
                 Assert.False(Box("cat3_018").IsVisible);
                 Assert.True(Box("cat3_008").IsVisible);
+
+                // Safe area insets: the header grows by the top inset alone.
+                var layout = Object.FindObjectOfType<ScreenLayout>();
+                float header = layout.GetTotalHeaderHeight();
+                layout.SafeAreaTopPixels = 96f;
+                layout.SafeAreaBottomPixels = 48f;
+                layout.Calculate();
+                Assert.Equal(header + 96f, layout.GetTotalHeaderHeight(), 2);
             }
         }
 

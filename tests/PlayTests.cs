@@ -287,6 +287,11 @@ public class PlayTests
         first.Claims = false;
         app.Run("tap 1000 1200");
         Assert.Equal("11TE", second.Log);
+
+        // A touch down when the app pauses ends there, and its finger can touch again.
+        Feed(app, new Vector2(1000f, 1200f), Vector2.zero, TouchPhase.Began);
+        app.Run("pause", "resume", "tap 1000 1200");
+        Assert.Equal("11TE11TE11TE", second.Log);
     }
 
     [Fact]

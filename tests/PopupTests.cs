@@ -71,6 +71,11 @@ namespace Tests
                 InfoText.ShowAbove("Soon gone", anchor.gameObject, false, 1f);
                 app.Run("wait 2");
                 Assert.False(InfoText.IsShowing);
+
+                // A bubble destroyed with its canvas is no longer shown.
+                InfoText.ShowAbove("Left behind", anchor.gameObject);
+                app.Restart(0);
+                Assert.False(InfoText.IsShowing);
             }
         }
 

@@ -38,7 +38,6 @@ namespace Tests
         public TestHost Boot(int frames = 60)
         {
             ResetStatic(typeof(PurchaseManager), "theStoreController", "theStoreExtensionProvider");
-            ((System.Collections.IList)typeof(InfoText).GetField("theBoxes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Host = new Host(DataDir);
             Host.Boot();
             Host.Frames(frames);

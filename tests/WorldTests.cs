@@ -183,6 +183,11 @@ namespace Tests
                 AssertLaidOut();
                 drawer.RepositionPlacements(true);
                 Assert.False(drawer.IsDrawerLocked);
+
+                // Centring moves the list from where the focus on the first picture left it.
+                drawer.FocusOnCenter();
+                app.Run("frames 1");
+                Assert.Equal(540f, ScreenPrinter.ScreenCenter(drawer.List).x, 1);
             }
         }
 
